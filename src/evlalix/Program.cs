@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 using System.Runtime.CompilerServices;
-using INI;
 
 namespace evlalix
 {

@@ -415,15 +415,15 @@ namespace evlalix
                                                             };
                                                             if (includesub == "1")
                                                             {
-                                                                // Subfolder mirroring replaces the input root plus a
-                                                                // backslash with the output root. For example,
+                                                                // Subfolder mirroring replaces the input root plus the
+                                                                // folder separator with the output root. For example,
                                                                 // C:\in\a\b.txt becomes text2 + "a\b.txt". The Path
                                                                 // value must match the file path's spelling exactly,
                                                                 // because Replace is case-sensitive.
-                                                                string itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+@"\", text2);
+                                                                string itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
                                                                 if (ToCreateDir)
                                                                 {
-                                                                    itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+@"\", text2 + DirName + @"\");
+                                                                    itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
                                                                 };
                                                                 // The mirrored subfolder is created before copying,
                                                                 // because the copy does not create directories.
@@ -514,10 +514,10 @@ namespace evlalix
                                                         {
                                                             if (includesub == "1")
                                                             {
-                                                                string itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+@"\", text2);
+                                                                string itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
                                                                 if (ToCreateDir)
                                                                 {
-                                                                    itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+@"\", text2 + DirName + @"\");
+                                                                    itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
                                                                 };
                                                                 if (!Directory.Exists(Path.GetDirectoryName(itr)))
                                                                 {
@@ -1121,21 +1121,20 @@ namespace evlalix
         {
             Logg("Service stopping..");
             // Stop only acts when the worker thread is inside its sleep between scans, so a scan
-            // in progress is never aborted mid-copy. If oktoquit is already true on entry, the
-            // loop body never runs, and no abort or "Service stopped." log happens.
+            // in progress is never aborted mid-copy.
             while (!(oktoquit))
             {
                 Thread.Sleep(600);
-                if (oktoquit)
+            };
+            if (oktoquit)
+            {
+                Logg("Service stopped.");
+                if (_thread != null)
                 {
-                    Logg("Service stopped.");
-                    if (_thread != null)
-                    {
-                        // The ThreadAbortException is caught in Execute, so the thread ends
-                        // quietly and Join returns.
-                        _thread.Abort();
-                        _thread.Join();
-                    };
+                    // The ThreadAbortException is caught in Execute, so the thread ends
+                    // quietly and Join returns.
+                    _thread.Abort();
+                    _thread.Join();
                 };
             };
         }

@@ -81,6 +81,7 @@ namespace evlalix
         {
             
             components = new System.ComponentModel.Container();
+            INI.ReadGeneral(new INI.IniFile(Path.GetDirectoryName(typeof(INI).Assembly.Location) + "\\evlalix.ini"));
             this.ServiceName = INI.CFG.ServiceName;
         }
 
@@ -143,7 +144,8 @@ namespace evlalix
         // --------------------------------------------------------
         private void InitializeComponent()
         {
-            
+            // installutil's StartupPath is its own folder, so the ini is found beside this assembly.
+            INI.ReadGeneral(new INI.IniFile(Path.GetDirectoryName(typeof(INI).Assembly.Location) + "\\evlalix.ini"));
         }
         // --------------------------------------------------------
         private System.ComponentModel.IContainer components;

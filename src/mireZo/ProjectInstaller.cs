@@ -5,7 +5,6 @@ using System.Configuration.Install;
 using System.ServiceProcess;
 using Microsoft.Win32;
 using System.Collections.Specialized;
-using EvlaLix;
 
 namespace mireZo
 {

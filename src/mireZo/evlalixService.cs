@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Configuration.Install;
 using System.Dynamic;
 using System.ServiceProcess;
-using EvlaLix;
 using System.Timers;
 
 namespace mireZo
