@@ -143,7 +143,8 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         if (l.kind == 1)
             in = same(&l, section);
         hassection |= in;
-        if (in && trim(s, e, &n) && n > 0)
+        trim(s, e, &n);
+        if (in && n > 0)
             at = e;
         if (in && l.kind == 2 && key != NULL && same(&l, key))
             haskey = 1;
