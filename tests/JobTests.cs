@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -33,17 +32,15 @@ public class JobTests
     {
         using (ProgramRun run = new ProgramRun())
         {
-            string indir = run.Folder("in"), outdir = run.Folder("out"), lockFile = Path.Combine(run.Dir, "service.lock");
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe"), Path.Combine(run.Dir, "mono-service.exe"));
+            string indir = run.Folder("in"), outdir = run.Folder("out");
             run.Ini(1, 1, "[indir1]\nPath=" + indir + "\nNrOfExtensions=1\nExtension1=*\n[outdir1]\nPath=" + outdir + "\nNrOfIncomming=1\nIncommingDir1=1\n");
-            run.Start("./mono-service.exe -l:" + lockFile + " evlalix.exe /s");
-            Assert.True(ProgramRun.WaitFor(() => File.Exists(lockFile) && run.Log.Contains("evlalix started in service mode")), run.Log);
-            string pid = File.ReadAllText(lockFile).Trim();
+            run.StartService("evlalix.exe");
+            Assert.True(ProgramRun.WaitFor(() => run.Log.Contains("evlalix started in service mode")), run.Log);
 
             run.Drop(indir, "a.txt", "a");
             Assert.True(ProgramRun.WaitFor(() => File.Exists(Path.Combine(outdir, "a.txt"))), run.Log);
 
-            Process.Start("kill", "-USR1 " + pid).WaitForExit();
+            run.Signal("USR1");
             Assert.True(ProgramRun.WaitFor(() => run.Log.Contains("Uptime: 00 days.")), run.Log);
             Assert.Contains("Service paused..", run.Log);
             Assert.Contains("Files processed: 1", run.Log);
@@ -51,10 +48,19 @@ public class JobTests
             Thread.Sleep(1500);
             Assert.True(File.Exists(paused));
 
-            Process.Start("kill", "-USR2 " + pid).WaitForExit();
+            run.Signal("USR2");
             Assert.True(ProgramRun.WaitFor(() => File.Exists(Path.Combine(outdir, "b.txt")) && !File.Exists(paused)), run.Log);
 
-            Process.Start("kill", "-TERM " + pid).WaitForExit();
+            // Paused in the middle of a scan (40 ms a file): the scan ends, then the pause holds.
+            for (int i = 0; i < 40; i++)
+            {
+                run.Drop(indir, "f" + i + ".txt", "f");
+            }
+            Assert.True(ProgramRun.WaitFor(() => Directory.GetFiles(outdir).Length > 2), run.Log);
+            run.Signal("USR1");
+            Assert.True(ProgramRun.WaitFor(() => Directory.GetFiles(outdir).Length == 42 && Directory.GetFiles(indir).Length == 0), run.Log);
+
+            run.Signal("TERM");
             Assert.True(run.Exited(20000), run.Log);
             Assert.Contains("Service stopped.", run.Log);
             string late = run.Drop(indir, "c.txt", "c");

@@ -1,22 +1,29 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 
 /// <summary>
-/// evlalix.exe with libkernel32.so in a folder of the test's own, started with mono as its users
-/// start it (MONO_IOMAP=all), so StartupPath, evlalix.ini and logg\ are the program's own.
+/// evlalix.exe (or the mireZo test host) with libkernel32.so in a folder of the test's own, started
+/// with mono as its users start it (MONO_IOMAP=all), so StartupPath, evlalix.ini and logg\ are the
+/// program's own.
 /// </summary>
 public class ProgramRun : IDisposable
 {
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "evlalix-" + Path.GetRandomFileName());
     private Process process;
+    private string pid;
 
-    public ProgramRun()
+    public ProgramRun() : this("evlalix.exe")
+    {
+    }
+
+    public ProgramRun(params string[] files)
     {
         string bin = Path.GetDirectoryName(typeof(evlalix.evlalix).Assembly.Location);
         Directory.CreateDirectory(Dir);
-        foreach (string name in new[] { "evlalix.exe", "libkernel32.so" })
+        foreach (string name in files.Concat(new[] { "libkernel32.so" }))
         {
             File.Copy(Path.Combine(bin, name), Path.Combine(Dir, name));
         }
@@ -50,6 +57,30 @@ public class ProgramRun : IDisposable
         info.UseShellExecute = false;
         info.EnvironmentVariables["MONO_IOMAP"] = "all";
         process = Process.Start(info);
+    }
+
+    /// <summary>The program under a copy of mono-service beside it, as the README starts the service.</summary>
+    public void StartService(string program)
+    {
+        string lockFile = Path.Combine(Dir, "service.lock");
+        File.Copy(Path.Combine(Path.GetDirectoryName(typeof(object).Assembly.Location), "mono-service.exe"), Path.Combine(Dir, "mono-service.exe"));
+        Start("./mono-service.exe -l:" + lockFile + " " + program + " /s");
+        if (!WaitFor(() => File.Exists(lockFile) && File.ReadAllText(lockFile).Trim() != ""))
+        {
+            throw new TimeoutException(Log);
+        }
+        pid = File.ReadAllText(lockFile).Trim();
+    }
+
+    /// <summary>USR1 pauses the service, USR2 continues it, TERM stops it.</summary>
+    public void Signal(string name)
+    {
+        Process.Start("kill", "-" + name + " " + pid).WaitForExit();
+    }
+
+    public int Count(string text)
+    {
+        return Log.Split(new[] { text }, StringSplitOptions.None).Length - 1;
     }
 
     public string Log

@@ -37,14 +37,14 @@ public class RuleTests
     }
 
     [Fact]
-    public void OverwriteReplacesKeepsNumberedCopiesOrRefuses()
+    public void OverwriteReplacesOrKeepsNumberedCopies()
     {
         using (ProgramRun run = new ProgramRun())
         {
-            string indir = run.Folder("in"), replace = run.Folder("replace"), numbered = run.Folder("numbered"), refuse = run.Folder("refuse");
-            run.Ini(1, 3, "[indir1]\n" + Indir(indir) + "[outdir1]\n" + Outdir(replace, "1", "Overwrite=1")
-                + "[outdir2]\n" + Outdir(numbered, "1", "Overwrite=2") + "[outdir3]\n" + Outdir(refuse, "1", "Overwrite=0"));
-            foreach (string outdir in new[] { replace, numbered, refuse })
+            string indir = run.Folder("in"), replace = run.Folder("replace"), numbered = run.Folder("numbered");
+            run.Ini(1, 2, "[indir1]\n" + Indir(indir) + "[outdir1]\n" + Outdir(replace, "1", "Overwrite=1")
+                + "[outdir2]\n" + Outdir(numbered, "1", "Overwrite=2"));
+            foreach (string outdir in new[] { replace, numbered })
             {
                 run.Drop(outdir, "a.txt", "old");
             }
@@ -55,7 +55,6 @@ public class RuleTests
             Assert.Equal("new", File.ReadAllText(Path.Combine(replace, "a.txt")));
             Assert.Equal("old", File.ReadAllText(Path.Combine(numbered, "a.txt")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(numbered, "a(0).txt")));
-            Assert.Contains("Overwrite not allowed, skipping  from " + source, run.Log);
 
             // The same file again (size and time) is identical to the last numbered copy.
             File.Copy(Path.Combine(numbered, "a(0).txt"), source);
@@ -118,15 +117,56 @@ public class RuleTests
         using (ProgramRun run = new ProgramRun())
         {
             string indir = run.Folder("in"), outdir = run.Folder("out");
-            run.Ini(1, 1, "[indir1]\n" + Indir(indir, "IncludeSubfolders=1") + "[outdir1]\n" + Outdir(outdir, "1"));
+            run.Ini(1, 1, "[indir1]\n" + Indir(indir, "IncludeSubfolders=1\nNrOfWildCards=1\nWildCard1=*.txt") + "[outdir1]\n" + Outdir(outdir, "1"));
             run.Drop(indir, "top.txt", "t");
             run.Drop(indir, "sub/b.txt", "b");
+            string moved = run.Drop(indir, "keep/c.txt", "c"), held = run.Drop(indir, "keep/deep/held.dat", "h");
             run.Start();
 
-            Assert.True(ProgramRun.WaitFor(() => !Directory.Exists(Path.Combine(indir, "sub"))), run.Log);
+            Assert.True(ProgramRun.WaitFor(() => !Directory.Exists(Path.Combine(indir, "sub")) && !File.Exists(moved)), run.Log);
             Assert.Equal("t", File.ReadAllText(Path.Combine(outdir, "top.txt")));
             Assert.Equal("b", File.ReadAllText(Path.Combine(outdir, "sub", "b.txt")));
+            Assert.Equal("c", File.ReadAllText(Path.Combine(outdir, "keep", "c.txt")));
+            Assert.True(File.Exists(held));
             Assert.True(Directory.Exists(indir));
+        }
+    }
+
+    [Fact]
+    public void SourcesStayWhenAnOutdirDidNotTakeThem()
+    {
+        using (ProgramRun run = new ProgramRun())
+        {
+            string sections = "";
+            string[] outdirKeys = { "", "GenerateDateDir=2", "", "Overwrite=0", "" };
+            for (int i = 1; i <= 5; i++)
+            {
+                sections += "[indir" + i + "]\n" + Indir(run.Folder("in" + i), i == 3 ? "IncludeSubfolders=1" : "")
+                    + "[outdir" + i + "]\n" + Outdir(run.Folder("out" + i), i.ToString(), outdirKeys[i - 1]);
+            }
+            run.Ini(5, 6, sections + "[outdir6]\n" + Outdir(run.Dir + "/missing", "5"));
+            // Read-only counts as locked, moved plainly and into a date folder.
+            string locked = run.Drop(Path.Combine(run.Dir, "in1"), "a.txt", "a"), lockedDated = run.Drop(Path.Combine(run.Dir, "in2"), "a.txt", "a");
+            File.SetAttributes(locked, FileAttributes.ReadOnly);
+            File.SetAttributes(lockedDated, FileAttributes.ReadOnly);
+            // Overwrite not allowed, in a subfolder and plainly.
+            string existingSub = run.Drop(Path.Combine(run.Dir, "out3"), "sub/b.txt", "old"), existing = run.Drop(Path.Combine(run.Dir, "out4"), "c.txt", "old");
+            string refusedSub = run.Drop(Path.Combine(run.Dir, "in3"), "sub/b.txt", "new"), refused = run.Drop(Path.Combine(run.Dir, "in4"), "c.txt", "new");
+            // Taken by one of two outdirs; the other is missing.
+            string halfTaken = run.Drop(Path.Combine(run.Dir, "in5"), "d.txt", "d");
+            run.Start();
+
+            Assert.True(ProgramRun.WaitFor(() => File.Exists(Path.Combine(run.Dir, "out5", "d.txt")) && run.Count("doesnt exist, skipping..") >= 2), run.Log);
+            foreach (string source in new[] { locked, lockedDated, refusedSub, refused, halfTaken })
+            {
+                Assert.True(File.Exists(source), source + "\n" + run.Log);
+            }
+            Assert.Empty(Directory.GetFiles(Path.Combine(run.Dir, "out1")));
+            Assert.Empty(Directory.GetFiles(Path.Combine(run.Dir, "out2"), "*", SearchOption.AllDirectories));
+            Assert.Equal("old", File.ReadAllText(existingSub));
+            Assert.Equal("old", File.ReadAllText(existing));
+            Assert.Contains("Overwrite not allowed, skipping " + refusedSub, run.Log);
+            Assert.Contains("Failed to move Overwrite not allowed, skipping c.txt from", run.Log);
         }
     }
 

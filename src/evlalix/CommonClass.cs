@@ -15,14 +15,13 @@ namespace evlalix
 
 
         /// <summary>
-        /// True only if the folder exists and holds no files at its top level; subfolders are
-        /// ignored.
+        /// True only if the folder exists and holds no files, in it or in its subfolders.
         /// </summary>
         public static bool IsDirectoryEmpty(string path)
         {
             if (Directory.Exists(path))
             {
-                if (Directory.GetFiles(path).Length == 0)
+                if (Directory.GetFiles(path, "*", SearchOption.AllDirectories).Length == 0)
                 {
                     return true;
                 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.ServiceProcess;
@@ -12,15 +13,19 @@ namespace evlalix
     {
         private Thread _thread;
         private bool oktoquit=false;
+        private bool paused=false;
 
         private static void CopyFileEX(string source, string destination, bool overwrite)
         {
-            // A locked source is skipped silently and no exception is raised. Callers still count
-            // and log the file, and in move mode it is later deleted as if it had been copied. The
-            // overwrite argument is not passed on.
-            if (!CommonClass.isFileLocked(source))
+            // A locked source, or an existing destination when overwrite is false, throws, so the
+            // caller logs the failure and keeps the source for the next scan.
+            if (!CommonClass.isFileLocked(source) && (overwrite || !File.Exists(destination)))
             {
                 FileUtilities.CopyFile(new FileInfo(source), new FileInfo(destination));
+            }
+            else
+            {
+                throw new IOException("Can't copy " + source + " to " + destination);
             }
         }
         
@@ -31,6 +36,8 @@ namespace evlalix
             // taken over it counts slots, not stored paths, so it grows on every matching output.
             string[] movedfiles = new string[antalfiler+100];
             int movedfilesajax = 0;
+            // Source paths that an output folder did not take; they are not deleted.
+            List<string> keptfiles = new List<string>();
             bool copy = true;
             int scansleeptime = 40;
             string thedir = dir;
@@ -293,7 +300,7 @@ namespace evlalix
                                                         };
                                                         ToCreateDir = false;
                                                     };
-                                                    int windows_ok = 0;
+                                                    int windows_ok = 1;
                                                     try
                                                     {
                                                         if (sync == "1")
@@ -573,10 +580,14 @@ namespace evlalix
                                                                 else
                                                                 {
                                                                     movetype = "Overwrite not allowed, skipping ";
+                                                                    windows_ok = 0;
                                                                 };
-                                                                // The counter and the log entry are updated even
-                                                                // when the copy was skipped for overwrite.
-                                                                INI.CFG.Counter++;
+                                                                // A copy skipped for overwrite is logged, but not
+                                                                // counted, and its source stays.
+                                                                if (windows_ok == 1)
+                                                                {
+                                                                    INI.CFG.Counter++;
+                                                                };
                                                                 if (INI.CFG.LoggLvl <= 1)
                                                                 {
                                                                     Logg(movetype + filer[ajax] + " from " + dir + " to " + itr );
@@ -591,9 +602,8 @@ namespace evlalix
                                                                 if (ToCreateDir)
                                                                 {
                                                                     // A failure in the date-folder copy is logged here
-                                                                    // and does not reach the outer catch. Because
-                                                                    // windows_ok is reset at the end of the outer try,
-                                                                    // the file is still queued for deletion.
+                                                                    // and does not reach the outer catch. windows_ok
+                                                                    // stays 0, so the source is kept.
                                                                     try
                                                                     {
                                                                         CopyFileEX(filer[ajax], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
@@ -669,9 +679,9 @@ namespace evlalix
                                                                         {
                                                                             movetype = "Overwrite not allowed, skipping ";
                                                                         };
-                                                                        // Overwrite is neither 1 nor 2 here. The existing
-                                                                        // file only changes the log text, and CopyFileEX is
-                                                                        // still called.
+                                                                        // Overwrite is neither 1 nor 2 here. An existing
+                                                                        // file makes CopyFileEX throw, so the catch logs the
+                                                                        // failure and the source stays.
                                                                         CopyFileEX(filer[ajax], text2 + ConstantPrefix + Filename, false);
                                                                     };
                                                                     INI.CFG.Counter++;
@@ -688,9 +698,6 @@ namespace evlalix
 
                                                             };
                                                         };
-                                                        // Reached after any branch without an exception, so
-                                                        // the file counts as moved for the deletion pass.
-                                                        windows_ok = 1;
                                                     }
                                                     catch
                                                     {
@@ -708,19 +715,24 @@ namespace evlalix
                                                         };
                                                         windows_ok = 0;
                                                     };
-                                                    // Only files whose copy block finished without an
-                                                    // exception are queued for deletion. A failure
-                                                    // leaves the source in place for the next scan.
+                                                    // Only files whose copy block finished without a
+                                                    // failure or a skip are queued for deletion. Otherwise
+                                                    // the source stays in place for the next scan.
                                                     if (windows_ok == 1)
                                                     {
                                                         movedfiles[movedfilesajax] = filer[ajax];
                                                         movedfilesajax = movedfilesajax + 1;
+                                                    }
+                                                    else
+                                                    {
+                                                        keptfiles.Add(filer[ajax]);
                                                     };
                                                     Thread.Sleep(scansleeptime);
                                                 }
                                                 else
                                                 {
                                                     Logg(text2 + " doesnt exist, skipping.." );
+                                                    keptfiles.Add(filer[ajax]);
                                                 }
                                             }
                                             else
@@ -751,12 +763,13 @@ namespace evlalix
             }
             // Source files are deleted only after every input and output folder has been
             // processed. A file routed to several output folders is therefore copied to all of
-            // them before it is removed. In sync mode nothing is deleted.
+            // them before it is removed, and kept if one of them did not take it. In sync mode
+            // nothing is deleted.
             if (sync != "1")
             {
                 for (int movedfilesajax2=0; movedfilesajax2<movedfilesajax; movedfilesajax2++)
                 {
-                    if (File.Exists(movedfiles[movedfilesajax2]))
+                    if (File.Exists(movedfiles[movedfilesajax2]) && !keptfiles.Contains(movedfiles[movedfilesajax2]))
                     {
                         File.Delete(movedfiles[movedfilesajax2]);
                     };
@@ -775,7 +788,7 @@ namespace evlalix
                         if (!IsBlocked)
                         {
                             // The delete is recursive. It runs only when IsDirectoryEmpty reported
-                            // the folder empty.
+                            // no files in the folder or below it.
                             Directory.Delete(Path.GetDirectoryName(movedfiles[movedfilesajax2]),true);
                             Logg("Cleaning up "+Path.GetDirectoryName(movedfiles[movedfilesajax2])+" from Indir");
                         }
@@ -959,31 +972,30 @@ namespace evlalix
                             {
                                 wc = "*";
                             };
-                            if (usub == "1")
-                            {
-                                filer2 = Directory.GetFiles(text2, wc, SearchOption.AllDirectories);
-                            }
-                            else
-                            {
-                                filer2 = Directory.GetFiles(text2, wc);
-                            };
                             try
                             {
+                                if (usub == "1")
+                                {
+                                    filer2 = Directory.GetFiles(text2, wc, SearchOption.AllDirectories);
+                                }
+                                else
+                                {
+                                    filer2 = Directory.GetFiles(text2, wc);
+                                };
                                 if (sync == "1")
                                 {
                                     // In sync mode, copying only happens when NeedToSync reports
                                     // changes for this input number.
                                     if (CommonClass.NeedToSync((i + 1).ToString(), ini))
                                     {
-                                        // antalFiler comes from the earlier listing and may differ
-                                        // from filer2.Length. FoundFile loops to antalFiler, and
-                                        // any out-of-range access is caught below.
-                                        FoundFile(ini, antalFiler, text2, filer2, i+1, usub, sync);
+                                        // FoundFile loops over the new listing, not the count of
+                                        // the earlier one.
+                                        FoundFile(ini, filer2.Length, text2, filer2, i+1, usub, sync);
                                     }
                                 }
                                 else
                                 {
-                                    FoundFile(ini, antalFiler, text2, filer2, i+1, usub, sync);
+                                    FoundFile(ini, filer2.Length, text2, filer2, i+1, usub, sync);
                                 };
                             }
                             catch
@@ -1044,9 +1056,8 @@ namespace evlalix
             {
                 if (!Directory.Exists(System.Windows.Forms.Application.StartupPath + "\\logg"))
                 {
-                    // This is logged before the folder exists, so this first message is lost.
-                    Logg("Folder logg created!");
                     Directory.CreateDirectory(System.Windows.Forms.Application.StartupPath + "\\logg");
+                    Logg("Folder logg created!");
                 };
                 if (INI.CFG.Service == "1")
                 {
@@ -1084,10 +1095,14 @@ namespace evlalix
                     INI.ReadGeneral(SightseeingINI);
                     currenttid = DateTime.Now;
                     Scan(SightseeingINI);
-                    // oktoquit is true only during the sleep between scans. Stop waits for this
-                    // window before aborting the thread.
+                    // oktoquit is true only during the sleep between scans, and while Pause holds
+                    // the worker there. Stop waits for this window before aborting the thread.
                     oktoquit = true;
                     Thread.Sleep(INI.CFG.ScanIntervall);
+                    while (paused)
+                    {
+                        Thread.Sleep(600);
+                    };
                     oktoquit = false;
                 }
 
@@ -1109,13 +1124,13 @@ namespace evlalix
             Logg("Service paused..");
             Logg("\nFiles processed: " + INI.CFG.Counter);
             Logg("Uptime: " + ruptime.Days.ToString().PadLeft(2, '0') + " days. " + ruptime.Hours.ToString().PadLeft(2, '0') + " hours.");
-            // Suspend can freeze the worker while it holds a file open or is mid-copy.
-            this._thread.Suspend();
+            // The worker finishes its scan and then waits between scans until Continue.
+            this.paused = true;
         }
         public void Continue()
         {
             Logg("Service continues..");
-            this._thread.Resume();
+            this.paused = false;
         }
         public void Stop()
         {

@@ -19,6 +19,8 @@ namespace mireZo
 
         private bool oktoquit;
 
+        private bool paused;
+
 
         /// <summary>
         /// Returns a new array of the same element type and copies over as many elements as fit in
@@ -44,6 +46,8 @@ namespace mireZo
             // outdirs are done. The extra 100 slots give headroom; the array is also grown below.
             string[] removearr = new string[antalfiler + 100];
             int removecounter = 0;
+            // Sources that an outdir did not take; they are not deleted.
+            List<string> keeparr = new List<string>();
             bool pass = true;
             int suspendtime = 40;
             int inidirs;
@@ -303,7 +307,7 @@ namespace mireZo
                                                                 }
                                                                 generatedirbool = false;
                                                             }
-                                                            removestatus = 0;
+                                                            removestatus = 1;
                                                             if (generatedirbool == false)
                                                             {
                                                                 try
@@ -352,7 +356,7 @@ namespace mireZo
                                                                             // D:\out\a\b.txt. The match depends on the
                                                                             // configured Path having the same spelling and case
                                                                             // as the listed file names.
-                                                                            string filer2 = filer[pek].Replace((ini.IniReadValue("indir" + (inidirs + 1).ToString(), "Path") + @"\"),
+                                                                            string filer2 = filer[pek].Replace((ini.IniReadValue("indir" + (inidirs + 1).ToString(), "Path") + Path.DirectorySeparatorChar),
                                                             outdir);
                                                                             if (!Directory.Exists(Path.GetDirectoryName(filer2)))
                                                                             {
@@ -391,7 +395,7 @@ namespace mireZo
                                                                         //not syncing
                                                                         if (includesub == "1")
                                                                         {
-                                                                            string filer2 = filer[pek].Replace((ini.IniReadValue("indir" + (inidirs + 1).ToString(), "Path") + @"\"),
+                                                                            string filer2 = filer[pek].Replace((ini.IniReadValue("indir" + (inidirs + 1).ToString(), "Path") + Path.DirectorySeparatorChar),
                                                                                 outdir);
                                                                             if (!Directory.Exists(Path.GetDirectoryName(filer2)))
                                                                             {
@@ -405,9 +409,11 @@ namespace mireZo
                                                                             else
                                                                             {
                                                                                 act = "Overwrite not allowed, skipping ";
+                                                                                removestatus = 0;
                                                                             }
                                                                             // The counter and log run even when the copy was
-                                                                            // skipped because overwriting was not allowed.
+                                                                            // skipped because overwriting was not allowed, but the
+                                                                            // source is kept.
                                                                             INI.CFG.Counter = INI.CFG.Counter + 1;
                                                                             if (INI.CFG.LoggLvl <= 1)
                                                                             {
@@ -444,7 +450,6 @@ namespace mireZo
                                                                             }
                                                                         }
                                                                     }
-                                                                    removestatus = 1;
                                                                 }
                                                                 catch
                                                                 {
@@ -501,16 +506,21 @@ namespace mireZo
                                                             if(removestatus == 1)
                                                             {
                                                                 // A source is queued for deletion only when its copy
-                                                                // ran without an exception. A failed copy leaves the
-                                                                // file in place, so it is retried on the next scan.
+                                                                // ran without an exception or a skip. Otherwise the
+                                                                // file stays in place, so it is retried on the next scan.
                                                                 removearr[removecounter] = filer[pek];
                                                                 removecounter++;
+                                                            }
+                                                            else
+                                                            {
+                                                                keeparr.Add(filer[pek]);
                                                             }
                                                             Thread.Sleep(suspendtime);
                                                         }
                                                         else
                                                         {
                                                             Logg(outdir + " doesnt exist, skipping..");
+                                                            keeparr.Add(filer[pek]);
                                                         }
                                                     }
                                                     else
@@ -537,16 +547,17 @@ namespace mireZo
                     }
             // Moving is done as copy then delete. Sources are deleted only after every outdir fed
             // by this indir has received its copy, so one file can be delivered to several
-            // outdirs. In Sync mode nothing is deleted, which turns the rule into a mirror.
+            // outdirs, and a file that one of them did not take is kept. In Sync mode nothing is
+            // deleted, which turns the rule into a mirror.
             if (sync != "1")
             {
                 for (num = 0; num < removecounter; num++)
                 {
-                    if(File.Exists(removearr[num]))
+                    if(File.Exists(removearr[num]) && !keeparr.Contains(removearr[num]))
                        File.Delete(removearr[num]);
-                        // After a delete in subfolder mode, a source folder left with no files is
-                        // removed, including any subfolders, because recursive is true. Folders
-                        // configured as an indir Path are never removed.
+                        // After a delete in subfolder mode, a source folder left with no files in it
+                        // or below it is removed, including its empty subfolders, because recursive
+                        // is true. Folders configured as an indir Path are never removed.
                         if (includesub == "1" && IsDirectoryEmpty(Path.GetDirectoryName(removearr[num])) == true)
                         {
                             okordie4 = false;
@@ -570,14 +581,14 @@ namespace mireZo
         }
 
         /// <summary>
-        /// Counts only files, not subfolders. A path that does not exist is reported as not empty,
-        /// so nothing is deleted for it.
+        /// Counts only files, in the folder and its subfolders. A path that does not exist is
+        /// reported as not empty, so nothing is deleted for it.
         /// </summary>
         public bool IsDirectoryEmpty(string path)
         {
             if (Directory.Exists(path))
             {
-                if (Directory.GetFiles(path).Length == 0)
+                if (Directory.GetFiles(path, "*", SearchOption.AllDirectories).Length == 0)
                 {
                     return true;
                 }
@@ -831,28 +842,28 @@ namespace mireZo
                     if (doit == true)
                     {
                         var subfileInfo = (string[])null;
-                        if (include == "1")
-                        {
-                            // The folder is listed again here, so files that arrived after the
-                            // lock check are included too.
-                            subfileInfo = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
-                        }
-                        else
-                        {
-                            subfileInfo = Directory.GetFiles(dir);
-                        }
                         try
                         {
+                            if (include == "1")
+                            {
+                                // The folder is listed again here, so files that arrived after the
+                                // lock check are included too.
+                                subfileInfo = Directory.GetFiles(dir, "*", SearchOption.AllDirectories);
+                            }
+                            else
+                            {
+                                subfileInfo = Directory.GetFiles(dir);
+                            }
                             if (isync == "1")
                             {
                                 // In Sync mode, FoundFile runs only when some outdir fed by this
                                 // indir differs from it.
                                 if (NeedToSync((antalin + 1).ToString(), ini) == true)
-                                    FoundFile(ini, antalfiler, dir, subfileInfo, antalin + 1, include, isync);
+                                    FoundFile(ini, subfileInfo.Length, dir, subfileInfo, antalin + 1, include, isync);
                             }
                             else
                             {
-                                FoundFile(ini, antalfiler, dir, subfileInfo, antalin + 1, include, isync);
+                                FoundFile(ini, subfileInfo.Length, dir, subfileInfo, antalin + 1, include, isync);
                             }
                         }
                         catch
@@ -996,8 +1007,8 @@ namespace mireZo
             {
                 if (!Directory.Exists(Application.StartupPath + "\\logg"))
                 {
-                    Logg("Folder logg created!");
                     Directory.CreateDirectory(Application.StartupPath + "\\logg");
+                    Logg("Folder logg created!");
                 }
                 if (INI.CFG.Service == "1")
                 {
@@ -1037,11 +1048,15 @@ namespace mireZo
                     MyDateTimeNow = System.DateTime.Now;
                     myTimeDiff = MyDateTimeNow - MyDateTimeStart;
                     Scan(ini);
-                    // The loop only sets this flag while it sleeps between passes. Stop waits for
-                    // it, so the thread is aborted between scans and never in the middle of a copy
-                    // or delete.
+                    // The loop only sets this flag while it sleeps between passes, and while Pause
+                    // holds it there. Stop waits for it, so the thread is aborted between scans and
+                    // never in the middle of a copy or delete.
                     oktoquit = true;
                     Thread.Sleep(INI.CFG.ScanIntervall);
+                    while (paused == true)
+                    {
+                        Thread.Sleep(600);
+                    }
                     oktoquit = false;
                 }
             }
@@ -1063,8 +1078,8 @@ namespace mireZo
         }
 
       /// <summary>
-      /// Logs the count of processed files and the uptime, then suspends the worker wherever it
-      /// happens to be.
+      /// Logs the count of processed files and the uptime, then holds the worker between scans
+      /// once its current scan is done.
       /// </summary>
       public void Pause()
       {
@@ -1076,14 +1091,14 @@ namespace mireZo
           Logg("Service paused..");
           Logg("\nFiles processed: " + INI.CFG.Counter);
           Logg("Uptime: " + myTimeDiff.Days.ToString().PadLeft(2, '0') + " days. " + myTimeDiff.Hours.ToString().PadLeft(2, '0') + " hours.");
-          _thread.Suspend();
+          paused = true;
       }
 
       public void Continue()
       {
 
           Logg("Service continues..");
-          _thread.Resume();
+          paused = false;
 
       }
 
@@ -1095,14 +1110,14 @@ namespace mireZo
           while (oktoquit == false)
           {
               Thread.Sleep(600);
-              if (oktoquit == true)
+          }
+          if (oktoquit == true)
+          {
+              Logg("Service stopped.");
+              if (_thread != null)
               {
-                  Logg("Service stopped.");
-                  if (_thread != null)
-                  {
-                      _thread.Abort();
-                      _thread.Join();
-                  }
+                  _thread.Abort();
+                  _thread.Join();
               }
           }
       }
