@@ -35,7 +35,7 @@ namespace evlalix
             // with 100 spare slots and then grown by ResizeArray before each batch. The count
             // taken over it counts slots, not stored paths, so it grows on every matching output.
             string[] movedfiles = new string[antalfiler+100];
-            int movedfilesajax = 0;
+            int movedfilescount = 0;
             // Source paths that an output folder did not take; they are not deleted.
             List<string> keptfiles = new List<string>();
             bool copy = true;
@@ -44,41 +44,41 @@ namespace evlalix
             int theindir2 = theindir;
             // Each indirN whose Path equals dir is matched against every outdir's IncommingDirK
             // list. A file is sent to each output folder that names this input as a source.
-            for (int indir_ajax=0; indir_ajax<INI.CFG.AntalIn; indir_ajax++)
+            for (int indir_index=0; indir_index<INI.CFG.AntalIn; indir_index++)
             {
-                if (thedir == ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path"))
+                if (thedir == ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path"))
                 {
-                    theindir = (indir_ajax + 1);
-                    dir = ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path");
+                    theindir = (indir_index + 1);
+                    dir = ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path");
                 }
                 else
                 {
                     theindir = theindir2;
                     dir = thedir;
                 }
-                for (int outdir_ajax=0; outdir_ajax<INI.CFG.AntalUt; outdir_ajax++)
+                for (int outdir_index=0; outdir_index<INI.CFG.AntalUt; outdir_index++)
                 {
-                    string text2 = ini.IniReadValue("outdir"+(outdir_ajax + 1).ToString(), "Path");
+                    string text2 = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "Path");
                     // Output paths must end in a backslash because file names are appended
                     // directly. An empty Path throws here, since text2[-1] is out of range.
                     if (text2[text2.Length-1].ToString() != @"\")
                     {
                         text2 = text2 + @"\";
                     }
-                    string text4 = ini.IniReadValue("outdir"+(outdir_ajax + 1).ToString(), "NrOfIncomming");
+                    string text4 = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "NrOfIncomming");
                     if (text4 == "")
                     {
                         text4 = "0";
                     }
                     int NrOfIncomming = Convert.ToInt32(text4);
-                    for (int incomming_ajax=0; incomming_ajax<NrOfIncomming; incomming_ajax++)
+                    for (int incomming_index=0; incomming_index<NrOfIncomming; incomming_index++)
                     {
                         // IncommingDirK holds a 1-based input folder number, for example 2 refers
                         // to section indir2. Only outputs listing the current input are processed.
-                        int incomming_indir = Convert.ToInt32(ini.IniReadValue("outdir"+(outdir_ajax+1).ToString(), "IncommingDir"+(incomming_ajax + 1).ToString()));
-                        if (incomming_indir == (indir_ajax+1))
+                        int incomming_indir = Convert.ToInt32(ini.IniReadValue("outdir"+(outdir_index+1).ToString(), "IncommingDir"+(incomming_index + 1).ToString()));
+                        if (incomming_indir == (indir_index+1))
                         {
-                            string KeyName = "IncommingDir"+(incomming_ajax + 1).ToString();
+                            string KeyName = "IncommingDir"+(incomming_index + 1).ToString();
                             int antfiler = 0;
                             string[] fileint = filer;
                             foreach (string me in fileint)
@@ -88,7 +88,7 @@ namespace evlalix
                             int antalFoundFiler = antalfiler;
                             if (antfiler > 0)
                             {
-                                if (theindir == Convert.ToInt32(ini.IniReadValue("outdir"+(outdir_ajax + 1).ToString(), KeyName)))
+                                if (theindir == Convert.ToInt32(ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), KeyName)))
                                 {
                                     // With more than 50 files the per-file pause of 40 ms is
                                     // dropped. For example, 200 files would otherwise add 8
@@ -107,13 +107,13 @@ namespace evlalix
                                         antmovedfiles = antmovedfiles + 1;
                                     }
                                     movedfiles = (string[])CommonClass.ResizeArray(movedfiles, antmovedfiles+antalFoundFiler);
-                                    for (int ajax=0; ajax<antalFoundFiler; ajax++)
+                                    for (int fileindex=0; fileindex<antalFoundFiler; fileindex++)
                                     {
                                         bool moveOn = false;
                                         string Filename = "";
                                         try
                                         {
-                                            Filename = Path.GetFileName(filer[ajax]);
+                                            Filename = Path.GetFileName(filer[fileindex]);
                                         }
                                         catch
                                         {};
@@ -123,7 +123,7 @@ namespace evlalix
                                         int antalextensions = 0;
                                         try
                                         {
-                                            antalextensions = Convert.ToInt32(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "NrOfExtensions"));
+                                            antalextensions = Convert.ToInt32(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "NrOfExtensions"));
                                         }
                                         catch
                                         {
@@ -131,14 +131,14 @@ namespace evlalix
                                             Thread.Sleep(5000);
                                             INI.CFG.Forever = false;
                                         };
-                                        for (int extajax=0; extajax<antalextensions; extajax++)
+                                        for (int extindex=0; extindex<antalextensions; extindex++)
                                         {
-                                            string Extension = ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Extension" + (extajax + 1).ToString());
+                                            string Extension = ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Extension" + (extindex + 1).ToString());
                                             // Extension matching is case-insensitive and written
                                             // without the dot, for example "txt" matches "a.TXT".
                                             // "*" matches any file. An empty entry matches files
                                             // with no extension.
-                                            if (("."+Extension).ToUpper() == Path.GetExtension(filer[ajax]).ToUpper())
+                                            if (("."+Extension).ToUpper() == Path.GetExtension(filer[fileindex]).ToUpper())
                                             {
                                                 moveOn = true;
                                             }
@@ -146,13 +146,13 @@ namespace evlalix
                                             {
                                                 moveOn = true;
                                             }
-                                            else if ((Extension == "") && (Extension.ToUpper() == Path.GetExtension(filer[ajax]).ToUpper()))
+                                            else if ((Extension == "") && (Extension.ToUpper() == Path.GetExtension(filer[fileindex]).ToUpper()))
                                             {
                                                 moveOn = true;
                                             };
                                             if (moveOn)
                                             {
-                                                string timesarr = ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "WaitDays");
+                                                string timesarr = ini.IniReadValue("indir"+(indir_index + 1).ToString(), "WaitDays");
                                                 int secondstowait = 0;
                                                 int minutestowait = 0;
                                                 int hourstowait = 0;
@@ -200,7 +200,7 @@ namespace evlalix
                                                 {
                                                     moveOn = true;
                                                 }
-                                                else if (CommonClass.IsFileOld(filer[ajax], secondstowait, minutestowait, hourstowait))
+                                                else if (CommonClass.IsFileOld(filer[fileindex], secondstowait, minutestowait, hourstowait))
                                                 {
                                                     moveOn = true;
                                                 }
@@ -215,7 +215,7 @@ namespace evlalix
                                         {
                                             string movetype = "Moving ";
                                             bool NyckelFinns = false;
-                                            string ConstantPrefix = ini.IniReadValue("outdir"+(outdir_ajax + 1).ToString(), "ConstantPrefix");
+                                            string ConstantPrefix = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "ConstantPrefix");
                                             if (File.Exists(text2 + ConstantPrefix + Filename))
                                             {
                                                 NyckelFinns = true;
@@ -229,7 +229,7 @@ namespace evlalix
                                                 movetype = "Copy ";
                                             };
                                             copy = false;
-                                            string Overwrite = ini.IniReadValue("outdir"+(outdir_ajax + 1).ToString(), "Overwrite");
+                                            string Overwrite = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "Overwrite");
                                             // This condition is true for every combination of
                                             // NyckelFinns, Overwrite and sync, so the else branch
                                             // below is never reached.
@@ -238,7 +238,7 @@ namespace evlalix
                                             {
                                                 if (Directory.Exists(text2))
                                                 {
-                                                    string GenerateDateDir = ini.IniReadValue("outdir"+(outdir_ajax + 1).ToString(), "GenerateDateDir");
+                                                    string GenerateDateDir = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "GenerateDateDir");
                                                     bool ToCreateDir = false;
                                                     string DirName = "";
                                                     // GenerateDateDir modes are as follows. 1 and 3 give
@@ -256,7 +256,7 @@ namespace evlalix
                                                         if (GenerateDateDir == "1" || GenerateDateDir == "2" || GenerateDateDir == "3" || GenerateDateDir == "4" || GenerateDateDir == "5" || GenerateDateDir == "6")
                                                         {
                                                             ToCreateDir = true;
-                                                            DateTime mydate = File.GetLastWriteTime(filer[ajax]);
+                                                            DateTime mydate = File.GetLastWriteTime(filer[fileindex]);
                                                             if (GenerateDateDir == "3" || GenerateDateDir == "4" || GenerateDateDir == "6")
                                                             {
                                                                 mydate = DateTime.Now;
@@ -271,7 +271,7 @@ namespace evlalix
                                                             }
                                                             else if (GenerateDateDir == "5" || GenerateDateDir == "6")
                                                             {
-                                                                string CustomDateFormat = ini.IniReadValue("outdir" + (outdir_ajax+1).ToString(), "GenerateDateDirCustom");
+                                                                string CustomDateFormat = ini.IniReadValue("outdir" + (outdir_index+1).ToString(), "GenerateDateDirCustom");
                                                                 // The custom format is spliced into a composite
                                                                 // format string, so a brace in GenerateDateDirCustom
                                                                 // makes string.Format throw.
@@ -311,18 +311,18 @@ namespace evlalix
                                                             // source counts as newer and is copied. Without
                                                             // subfolders, this block only runs when the source
                                                             // is newer.
-                                                            if (includesub != "1" && File.GetLastWriteTime(filer[ajax]) > File.GetLastWriteTime(text2 + ConstantPrefix + Filename))
+                                                            if (includesub != "1" && File.GetLastWriteTime(filer[fileindex]) > File.GetLastWriteTime(text2 + ConstantPrefix + Filename))
                                                             {
                                                                 bool isnewer = true;
                                                                 if (Overwrite == "1")
                                                                 {
                                                                     if (ToCreateDir)
                                                                     {
-                                                                      CopyFileEX(filer[ajax], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
+                                                                      CopyFileEX(filer[fileindex], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else if (!ToCreateDir)
                                                                     {
-                                                                        CopyFileEX(filer[ajax], text2 + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
                                                                     };
                                                                 }
                                                                 else if (Overwrite == "2")
@@ -333,7 +333,7 @@ namespace evlalix
                                                                     string aPath = text2 + DirName + @"\" + ConstantPrefix + Filename;
                                                                     if (!File.Exists(aPath))
                                                                     {
-                                                                        CopyFileEX(filer[ajax], aPath, true);
+                                                                        CopyFileEX(filer[fileindex], aPath, true);
                                                                     }
                                                                     else
                                                                     {
@@ -344,12 +344,12 @@ namespace evlalix
                                                                         // gap is found within count.
                                                                         int count = Directory.GetFiles(Path.GetDirectoryName(aPath), aFilename+"*").Length;
                                                                         int num = 0;
-                                                                        for (int ajax2=0; ajax2<count; ajax2++)
+                                                                        for (int copyindex=0; copyindex<count; copyindex++)
                                                                         {
-                                                                            if (!File.Exists(Path.GetDirectoryName(aPath) + @"\" + Path.GetFileNameWithoutExtension(aPath) + "(" + ajax2.ToString() + ")"+Path.GetExtension(aPath)))
+                                                                            if (!File.Exists(Path.GetDirectoryName(aPath) + @"\" + Path.GetFileNameWithoutExtension(aPath) + "(" + copyindex.ToString() + ")"+Path.GetExtension(aPath)))
                                                                             {
-                                                                               num = ajax2;
-                                                                               ajax2 = count;
+                                                                               num = copyindex;
+                                                                               copyindex = count;
                                                                             };
                                                                         };
                                                                         // With num 0, the file is compared with the
@@ -359,10 +359,10 @@ namespace evlalix
                                                                         // differ, so identical files are not duplicated.
                                                                         if (num == 0)
                                                                         {
-                                                                            if (!CommonClass.FileComp(aPath, filer[ajax]))
+                                                                            if (!CommonClass.FileComp(aPath, filer[fileindex]))
                                                                             {
                                                                                 string nextFile = CommonClass.GetNextFilename(aPath);
-                                                                                CopyFileEX(filer[ajax], nextFile, true);
+                                                                                CopyFileEX(filer[fileindex], nextFile, true);
                                                                             }
                                                                             else
                                                                             {
@@ -371,10 +371,10 @@ namespace evlalix
                                                                         }
                                                                         else
                                                                         {
-                                                                            if (!CommonClass.FileComp(filer[ajax], Path.GetDirectoryName(aPath) + @"\" + Path.GetFileNameWithoutExtension(aPath) + "(" + (num-1).ToString() + ")"+Path.GetExtension(aPath)))
+                                                                            if (!CommonClass.FileComp(filer[fileindex], Path.GetDirectoryName(aPath) + @"\" + Path.GetFileNameWithoutExtension(aPath) + "(" + (num-1).ToString() + ")"+Path.GetExtension(aPath)))
                                                                             {
                                                                                 string nextFile = CommonClass.GetNextFilename(aPath);
-                                                                                CopyFileEX(filer[ajax], nextFile, true);
+                                                                                CopyFileEX(filer[fileindex], nextFile, true);
                                                                             }
                                                                             else
                                                                             {
@@ -387,7 +387,7 @@ namespace evlalix
                                                                 {
                                                                     if (!File.Exists(text2 + DirName + @"\" + ConstantPrefix + Filename))
                                                                     {
-                                                                        CopyFileEX(filer[ajax], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else
                                                                     {
@@ -399,7 +399,7 @@ namespace evlalix
                                                                 {
                                                                     if (!File.Exists(text2 + ConstantPrefix + Filename))
                                                                     {
-                                                                        CopyFileEX(filer[ajax], text2 + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else
                                                                     {
@@ -411,11 +411,11 @@ namespace evlalix
                                                                 {
                                                                     if (INI.CFG.LoggLvl <= 1)
                                                                     {
-                                                                        Logg(movetype + filer[ajax] + " to  " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + filer[fileindex] + " to  " + text2 + ConstantPrefix + Filename );
                                                                     }
                                                                     else if (INI.CFG.LoggLvl == 2)
                                                                     {
-                                                                        Logg(movetype + filer[ajax] + " to " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + filer[fileindex] + " to " + text2 + ConstantPrefix + Filename );
                                                                     };
                                                                     INI.CFG.Counter++;
                                                                 };
@@ -427,10 +427,10 @@ namespace evlalix
                                                                 // C:\in\a\b.txt becomes text2 + "a\b.txt". The Path
                                                                 // value must match the file path's spelling exactly,
                                                                 // because Replace is case-sensitive.
-                                                                string itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
+                                                                string itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
                                                                 if (ToCreateDir)
                                                                 {
-                                                                    itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
+                                                                    itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
                                                                 };
                                                                 // The mirrored subfolder is created before copying,
                                                                 // because the copy does not create directories.
@@ -438,53 +438,53 @@ namespace evlalix
                                                                 {
                                                                     Directory.CreateDirectory(Path.GetDirectoryName(itr));
                                                                 };
-                                                                if (File.GetLastWriteTime(filer[ajax]) > File.GetLastWriteTime(itr))
+                                                                if (File.GetLastWriteTime(filer[fileindex]) > File.GetLastWriteTime(itr))
                                                                 {
                                                                     bool isnewer = true;
                                                                     if (Overwrite == "1")
                                                                     {
                                                                         if (ToCreateDir)
                                                                         {
-                                                                            CopyFileEX(filer[ajax], itr, true);
+                                                                            CopyFileEX(filer[fileindex], itr, true);
                                                                         }
                                                                         else if (!ToCreateDir)
                                                                         {
-                                                                            CopyFileEX(filer[ajax], itr, true);
+                                                                            CopyFileEX(filer[fileindex], itr, true);
                                                                         }
                                                                     }
                                                                     else if (Overwrite == "2")
                                                                     {
                                                                         if (!File.Exists(itr))
                                                                         {
-                                                                            CopyFileEX(filer[ajax], itr, true);
+                                                                            CopyFileEX(filer[fileindex], itr, true);
                                                                         }
                                                                         else
                                                                         {
                                                                             string aFilename = Path.GetFileNameWithoutExtension(itr);
                                                                             int count = Directory.GetFiles(Path.GetDirectoryName(itr), aFilename+"*").Length;
                                                                             int num = 0;
-                                                                            for (int ajax2=0; ajax2<count; ajax2++)
+                                                                            for (int copyindex=0; copyindex<count; copyindex++)
                                                                             {
-                                                                                if (!File.Exists(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + ajax2.ToString() + ")"+Path.GetExtension(itr)))
+                                                                                if (!File.Exists(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + copyindex.ToString() + ")"+Path.GetExtension(itr)))
                                                                                 {
-                                                                                   num = ajax2;
-                                                                                   ajax2 = count;
+                                                                                   num = copyindex;
+                                                                                   copyindex = count;
                                                                                 };
                                                                             };
                                                                             if (num == 0)
                                                                             {
-                                                                                if (!CommonClass.FileComp(itr, filer[ajax]))
+                                                                                if (!CommonClass.FileComp(itr, filer[fileindex]))
                                                                                 {
                                                                                     string nextFile = CommonClass.GetNextFilename(itr);
-                                                                                    CopyFileEX(filer[ajax], nextFile, true);
+                                                                                    CopyFileEX(filer[fileindex], nextFile, true);
                                                                                 };
                                                                             }
                                                                             else
                                                                             {
-                                                                                if (!CommonClass.FileComp(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + (num-1).ToString() + ")"+Path.GetExtension(itr), filer[ajax]))
+                                                                                if (!CommonClass.FileComp(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + (num-1).ToString() + ")"+Path.GetExtension(itr), filer[fileindex]))
                                                                                 {
                                                                                     string nextFile = CommonClass.GetNextFilename(itr);
-                                                                                    CopyFileEX(filer[ajax], nextFile, true);
+                                                                                    CopyFileEX(filer[fileindex], nextFile, true);
                                                                                 }
                                                                                 else
                                                                                 {
@@ -495,7 +495,7 @@ namespace evlalix
                                                                     }
                                                                     else if (!File.Exists(itr))
                                                                     {
-                                                                        CopyFileEX(filer[ajax], itr, true);
+                                                                        CopyFileEX(filer[fileindex], itr, true);
                                                                     }
                                                                     else
                                                                     {
@@ -506,11 +506,11 @@ namespace evlalix
                                                                     {
                                                                         if (INI.CFG.LoggLvl <= 1)
                                                                         {
-                                                                            Logg(movetype + " from " + filer[ajax] + " to " + itr );
+                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + itr );
                                                                         }
                                                                         else if (INI.CFG.LoggLvl == 2)
                                                                         {
-                                                                            Logg(movetype + " from " + filer[ajax] + " to " + itr );
+                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + itr );
                                                                         };
                                                                         INI.CFG.Counter++;
                                                                     }
@@ -521,10 +521,10 @@ namespace evlalix
                                                         {
                                                             if (includesub == "1")
                                                             {
-                                                                string itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
+                                                                string itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
                                                                 if (ToCreateDir)
                                                                 {
-                                                                    itr = filer[ajax].Replace(ini.IniReadValue("indir"+(indir_ajax + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
+                                                                    itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
                                                                 };
                                                                 if (!Directory.Exists(Path.GetDirectoryName(itr)))
                                                                 {
@@ -532,13 +532,13 @@ namespace evlalix
                                                                 };
                                                                 if (Overwrite == "1")
                                                                 {
-                                                                    CopyFileEX(filer[ajax], itr, true);
+                                                                    CopyFileEX(filer[fileindex], itr, true);
                                                                 }
                                                                 else if (Overwrite == "2")
                                                                 {
                                                                     if (!File.Exists(itr))
                                                                     {
-                                                                        CopyFileEX(filer[ajax], itr, true);
+                                                                        CopyFileEX(filer[fileindex], itr, true);
                                                                     }
                                                                     else
                                                                     {
@@ -547,35 +547,35 @@ namespace evlalix
                                                                         // It only bounds the numbered-name search.
                                                                         int count = Directory.GetFiles(Path.GetDirectoryName(itr), "*", SearchOption.AllDirectories).Length;
                                                                         int num = 0;
-                                                                        for (int ajax2=0; ajax2<count; ajax2++)
+                                                                        for (int copyindex=0; copyindex<count; copyindex++)
                                                                         {
-                                                                            if (!File.Exists(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + ajax2.ToString() + ")"+Path.GetExtension(itr)))
+                                                                            if (!File.Exists(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + copyindex.ToString() + ")"+Path.GetExtension(itr)))
                                                                             {
-                                                                                num = ajax2;
-                                                                                ajax2 = count;
+                                                                                num = copyindex;
+                                                                                copyindex = count;
                                                                             };
                                                                         };
                                                                         if (num == 0)
                                                                         {
-                                                                            if (!CommonClass.FileComp(itr, filer[ajax]))
+                                                                            if (!CommonClass.FileComp(itr, filer[fileindex]))
                                                                             {
                                                                                 string nextFile = CommonClass.GetNextFilename(itr);
-                                                                                CopyFileEX(filer[ajax], nextFile, true);
+                                                                                CopyFileEX(filer[fileindex], nextFile, true);
                                                                             };
                                                                         }
                                                                         else
                                                                         {
-                                                                            if (!CommonClass.FileComp(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + (num-1).ToString() + ")"+Path.GetExtension(itr), filer[ajax]))
+                                                                            if (!CommonClass.FileComp(Path.GetDirectoryName(itr) + @"\" + Path.GetFileNameWithoutExtension(itr) + "(" + (num-1).ToString() + ")"+Path.GetExtension(itr), filer[fileindex]))
                                                                             {
                                                                                 string nextFile = CommonClass.GetNextFilename(itr);
-                                                                                CopyFileEX(filer[ajax], nextFile, true);
+                                                                                CopyFileEX(filer[fileindex], nextFile, true);
                                                                             };
                                                                         };
                                                                     };
                                                                 }
                                                                 else if (!File.Exists(itr))
                                                                 {
-                                                                    CopyFileEX(filer[ajax], itr, true);
+                                                                    CopyFileEX(filer[fileindex], itr, true);
                                                                 }
                                                                 else
                                                                 {
@@ -590,11 +590,11 @@ namespace evlalix
                                                                 };
                                                                 if (INI.CFG.LoggLvl <= 1)
                                                                 {
-                                                                    Logg(movetype + filer[ajax] + " from " + dir + " to " + itr );
+                                                                    Logg(movetype + filer[fileindex] + " from " + dir + " to " + itr );
                                                                 }
                                                                 else if (INI.CFG.LoggLvl == 2)
                                                                 {
-                                                                    Logg(movetype + filer[ajax] + " from " + dir + " to " + itr );
+                                                                    Logg(movetype + filer[fileindex] + " from " + dir + " to " + itr );
                                                                 };
                                                             }
                                                             else
@@ -606,15 +606,15 @@ namespace evlalix
                                                                     // stays 0, so the source is kept.
                                                                     try
                                                                     {
-                                                                        CopyFileEX(filer[ajax], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
                                                                         INI.CFG.Counter++;
                                                                         if (INI.CFG.LoggLvl <= 1)
                                                                         {
-                                                                            Logg(movetype + " from " + filer[ajax] + " to " + text2 + DirName + @"\" );
+                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + text2 + DirName + @"\" );
                                                                         }
                                                                         else if (INI.CFG.LoggLvl == 2)
                                                                         {
-                                                                            Logg(movetype + " from " + filer[ajax] + " to " + text2 + DirName + @"\" );
+                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + text2 + DirName + @"\" );
                                                                         };
                                                                         windows_ok = 1;
                                                                     }
@@ -635,40 +635,40 @@ namespace evlalix
                                                                 {
                                                                     if (Overwrite == "1")
                                                                     {
-                                                                        CopyFileEX(filer[ajax], text2 + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else if (Overwrite == "2")
                                                                     {
                                                                         if (!File.Exists(text2 + ConstantPrefix + Filename))
                                                                         {
-                                                                            CopyFileEX(filer[ajax], text2 + ConstantPrefix + Filename, true);
+                                                                            CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
                                                                         }
                                                                         else
                                                                         {
                                                                             int count = Directory.GetFiles(Path.GetDirectoryName(text2 + ConstantPrefix + Filename), "*", SearchOption.AllDirectories).Length;
                                                                             int num = 0;
-                                                                            for (int ajax2=0; ajax2<count; ajax2++)
+                                                                            for (int copyindex=0; copyindex<count; copyindex++)
                                                                             {
-                                                                                if (!File.Exists(Path.GetDirectoryName(text2 + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(text2 + ConstantPrefix + Filename) + "(" + ajax2.ToString() + ")"+Path.GetExtension(text2 + ConstantPrefix + Filename)))
+                                                                                if (!File.Exists(Path.GetDirectoryName(text2 + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(text2 + ConstantPrefix + Filename) + "(" + copyindex.ToString() + ")"+Path.GetExtension(text2 + ConstantPrefix + Filename)))
                                                                                 {
-                                                                                    num = ajax2;
-                                                                                    ajax2 = count;
+                                                                                    num = copyindex;
+                                                                                    copyindex = count;
                                                                                 };
                                                                             };
                                                                             if (num == 0)
                                                                             {
-                                                                                if (!CommonClass.FileComp(text2 + ConstantPrefix + Filename, filer[ajax]))
+                                                                                if (!CommonClass.FileComp(text2 + ConstantPrefix + Filename, filer[fileindex]))
                                                                                 {
                                                                                     string nextFile = CommonClass.GetNextFilename(text2 + ConstantPrefix + Filename);
-                                                                                    CopyFileEX(filer[ajax], nextFile, true);
+                                                                                    CopyFileEX(filer[fileindex], nextFile, true);
                                                                                 };
                                                                             }
                                                                             else
                                                                             {
-                                                                                if (!CommonClass.FileComp(Path.GetDirectoryName(text2 + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(text2 + ConstantPrefix + Filename) + "(" + (num-1).ToString() + ")"+Path.GetExtension(text2 + ConstantPrefix + Filename), filer[ajax]))
+                                                                                if (!CommonClass.FileComp(Path.GetDirectoryName(text2 + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(text2 + ConstantPrefix + Filename) + "(" + (num-1).ToString() + ")"+Path.GetExtension(text2 + ConstantPrefix + Filename), filer[fileindex]))
                                                                                 {
                                                                                     string nextFile = CommonClass.GetNextFilename(text2 + ConstantPrefix + Filename);
-                                                                                    CopyFileEX(filer[ajax], nextFile, true);
+                                                                                    CopyFileEX(filer[fileindex], nextFile, true);
                                                                                 };
                                                                             };
                                                                         };
@@ -682,16 +682,16 @@ namespace evlalix
                                                                         // Overwrite is neither 1 nor 2 here. An existing
                                                                         // file makes CopyFileEX throw, so the catch logs the
                                                                         // failure and the source stays.
-                                                                        CopyFileEX(filer[ajax], text2 + ConstantPrefix + Filename, false);
+                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, false);
                                                                     };
                                                                     INI.CFG.Counter++;
                                                                     if (INI.CFG.LoggLvl <= 1)
                                                                     {
-                                                                        Logg(movetype + " from " + filer[ajax] + " to " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + " from " + filer[fileindex] + " to " + text2 + ConstantPrefix + Filename );
                                                                     }
                                                                     else if (INI.CFG.LoggLvl == 2)
                                                                     {
-                                                                        Logg(movetype + " from " + filer[ajax] + " to " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + " from " + filer[fileindex] + " to " + text2 + ConstantPrefix + Filename );
                                                                     };
 
                                                                 };
@@ -720,19 +720,19 @@ namespace evlalix
                                                     // the source stays in place for the next scan.
                                                     if (windows_ok == 1)
                                                     {
-                                                        movedfiles[movedfilesajax] = filer[ajax];
-                                                        movedfilesajax = movedfilesajax + 1;
+                                                        movedfiles[movedfilescount] = filer[fileindex];
+                                                        movedfilescount = movedfilescount + 1;
                                                     }
                                                     else
                                                     {
-                                                        keptfiles.Add(filer[ajax]);
+                                                        keptfiles.Add(filer[fileindex]);
                                                     };
                                                     Thread.Sleep(scansleeptime);
                                                 }
                                                 else
                                                 {
                                                     Logg(text2 + " doesnt exist, skipping.." );
-                                                    keptfiles.Add(filer[ajax]);
+                                                    keptfiles.Add(filer[fileindex]);
                                                 }
                                             }
                                             else
@@ -749,8 +749,8 @@ namespace evlalix
                                                 // is still queued for deletion. After this pass it
                                                 // is removed from the input folder even though it
                                                 // was not copied.
-                                                movedfiles[movedfilesajax] = filer[ajax];
-                                                movedfilesajax = movedfilesajax + 1;
+                                                movedfiles[movedfilescount] = filer[fileindex];
+                                                movedfilescount = movedfilescount + 1;
                                             };
                                             
                                         };
@@ -767,20 +767,20 @@ namespace evlalix
             // nothing is deleted.
             if (sync != "1")
             {
-                for (int movedfilesajax2=0; movedfilesajax2<movedfilesajax; movedfilesajax2++)
+                for (int movedfilesindex=0; movedfilesindex<movedfilescount; movedfilesindex++)
                 {
-                    if (File.Exists(movedfiles[movedfilesajax2]) && !keptfiles.Contains(movedfiles[movedfilesajax2]))
+                    if (File.Exists(movedfiles[movedfilesindex]) && !keptfiles.Contains(movedfiles[movedfilesindex]))
                     {
-                        File.Delete(movedfiles[movedfilesajax2]);
+                        File.Delete(movedfiles[movedfilesindex]);
                     };
                     // After moving from a subfolder, the source folder is removed if it became
                     // empty. Configured input roots are never deleted.
-                    if (includesub == "1" && CommonClass.IsDirectoryEmpty(Path.GetDirectoryName(movedfiles[movedfilesajax2])))
+                    if (includesub == "1" && CommonClass.IsDirectoryEmpty(Path.GetDirectoryName(movedfiles[movedfilesindex])))
                     {
                         bool IsBlocked = false;
-                        for (int ajax22=0; ajax22<INI.CFG.AntalIn; ajax22++)
+                        for (int indir_index=0; indir_index<INI.CFG.AntalIn; indir_index++)
                         {
-                            if (ini.IniReadValue("indir"+(ajax22 + 1).ToString(),"Path") == Path.GetDirectoryName(movedfiles[movedfilesajax2]))
+                            if (ini.IniReadValue("indir"+(indir_index + 1).ToString(),"Path") == Path.GetDirectoryName(movedfiles[movedfilesindex]))
                             {
                                 IsBlocked = true;
                             }
@@ -789,8 +789,8 @@ namespace evlalix
                         {
                             // The delete is recursive. It runs only when IsDirectoryEmpty reported
                             // no files in the folder or below it.
-                            Directory.Delete(Path.GetDirectoryName(movedfiles[movedfilesajax2]),true);
-                            Logg("Cleaning up "+Path.GetDirectoryName(movedfiles[movedfilesajax2])+" from Indir");
+                            Directory.Delete(Path.GetDirectoryName(movedfiles[movedfilesindex]),true);
+                            Logg("Cleaning up "+Path.GetDirectoryName(movedfiles[movedfilesindex])+" from Indir");
                         }
                     }
                 }
@@ -857,11 +857,11 @@ namespace evlalix
                 {
                     wcantal = Convert.ToInt32(text4);
                 };
-                for (int wcajax=0; wcajax<wcantal; wcajax++)
+                for (int wcindex=0; wcindex<wcantal; wcindex++)
                 {
                     try
                     {
-                        string wc = ini.IniReadValue("indir"+(i+1).ToString(), "WildCard" + (wcajax + 1).ToString());
+                        string wc = ini.IniReadValue("indir"+(i+1).ToString(), "WildCard" + (wcindex + 1).ToString());
                         if (wc == "" || (text4 == "0"))
                         {
                             wc = "*";
@@ -967,7 +967,7 @@ namespace evlalix
                             string[] filer2 = null;                   
                             // The folder is listed again just before processing, so files that
                             // arrived or vanished since the age check are taken into account.
-                            string wc = ini.IniReadValue("indir"+(i+1).ToString(), "WildCard" + (wcajax + 1).ToString());
+                            string wc = ini.IniReadValue("indir"+(i+1).ToString(), "WildCard" + (wcindex + 1).ToString());
                             if (wc == "" || (text4 == "0"))
                             {
                                 wc = "*";
