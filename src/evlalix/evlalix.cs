@@ -58,19 +58,19 @@ namespace evlalix
                 }
                 for (int outdir_index=0; outdir_index<INI.CFG.AntalUt; outdir_index++)
                 {
-                    string text2 = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "Path");
+                    string outdirpath = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "Path");
                     // Output paths must end in a backslash because file names are appended
-                    // directly. An empty Path throws here, since text2[-1] is out of range.
-                    if (text2[text2.Length-1].ToString() != @"\")
+                    // directly. An empty Path throws here, since outdirpath[-1] is out of range.
+                    if (outdirpath[outdirpath.Length-1].ToString() != @"\")
                     {
-                        text2 = text2 + @"\";
+                        outdirpath = outdirpath + @"\";
                     }
-                    string text4 = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "NrOfIncomming");
-                    if (text4 == "")
+                    string incommingcount = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "NrOfIncomming");
+                    if (incommingcount == "")
                     {
-                        text4 = "0";
+                        incommingcount = "0";
                     }
-                    int NrOfIncomming = Convert.ToInt32(text4);
+                    int NrOfIncomming = Convert.ToInt32(incommingcount);
                     for (int incomming_index=0; incomming_index<NrOfIncomming; incomming_index++)
                     {
                         // IncommingDirK holds a 1-based input folder number, for example 2 refers
@@ -216,7 +216,7 @@ namespace evlalix
                                             string movetype = "Moving ";
                                             bool NyckelFinns = false;
                                             string ConstantPrefix = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "ConstantPrefix");
-                                            if (File.Exists(text2 + ConstantPrefix + Filename))
+                                            if (File.Exists(outdirpath + ConstantPrefix + Filename))
                                             {
                                                 NyckelFinns = true;
                                             }
@@ -236,7 +236,7 @@ namespace evlalix
                                             if (((NyckelFinns == true) && (Overwrite == "1")) || ((NyckelFinns == true) && (Overwrite != "1")) || ((NyckelFinns == false) || ((sync == "1") && (NyckelFinns == false)) || ((sync != "1") && (Overwrite != "1")) ))
 
                                             {
-                                                if (Directory.Exists(text2))
+                                                if (Directory.Exists(outdirpath))
                                                 {
                                                     string GenerateDateDir = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "GenerateDateDir");
                                                     bool ToCreateDir = false;
@@ -277,10 +277,10 @@ namespace evlalix
                                                                 // makes string.Format throw.
                                                                 DirName = string.Format("{0:" + CustomDateFormat + "}", mydate);                                      
                                                             }
-                                                            if (!Directory.Exists(text2 + DirName + @"\"))
+                                                            if (!Directory.Exists(outdirpath + DirName + @"\"))
                                                             {
-                                                                Logg("Folder "+text2 + DirName + " created!");
-                                                                Directory.CreateDirectory(text2 + DirName + @"\");
+                                                                Logg("Folder "+outdirpath + DirName + " created!");
+                                                                Directory.CreateDirectory(outdirpath + DirName + @"\");
                                                             }
                                                         }
                                                         else
@@ -311,18 +311,18 @@ namespace evlalix
                                                             // source counts as newer and is copied. Without
                                                             // subfolders, this block only runs when the source
                                                             // is newer.
-                                                            if (includesub != "1" && File.GetLastWriteTime(filer[fileindex]) > File.GetLastWriteTime(text2 + ConstantPrefix + Filename))
+                                                            if (includesub != "1" && File.GetLastWriteTime(filer[fileindex]) > File.GetLastWriteTime(outdirpath + ConstantPrefix + Filename))
                                                             {
                                                                 bool isnewer = true;
                                                                 if (Overwrite == "1")
                                                                 {
                                                                     if (ToCreateDir)
                                                                     {
-                                                                      CopyFileEX(filer[fileindex], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
+                                                                      CopyFileEX(filer[fileindex], outdirpath + DirName + @"\" + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else if (!ToCreateDir)
                                                                     {
-                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], outdirpath + ConstantPrefix + Filename, true);
                                                                     };
                                                                 }
                                                                 else if (Overwrite == "2")
@@ -330,7 +330,7 @@ namespace evlalix
                                                                     // DirName is empty when no date folder is used, and
                                                                     // the path then contains a doubled backslash.
                                                                     // Windows accepts this.
-                                                                    string aPath = text2 + DirName + @"\" + ConstantPrefix + Filename;
+                                                                    string aPath = outdirpath + DirName + @"\" + ConstantPrefix + Filename;
                                                                     if (!File.Exists(aPath))
                                                                     {
                                                                         CopyFileEX(filer[fileindex], aPath, true);
@@ -385,9 +385,9 @@ namespace evlalix
                                                                 }
                                                                 else if (ToCreateDir)
                                                                 {
-                                                                    if (!File.Exists(text2 + DirName + @"\" + ConstantPrefix + Filename))
+                                                                    if (!File.Exists(outdirpath + DirName + @"\" + ConstantPrefix + Filename))
                                                                     {
-                                                                        CopyFileEX(filer[fileindex], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], outdirpath + DirName + @"\" + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else
                                                                     {
@@ -397,9 +397,9 @@ namespace evlalix
                                                                 }
                                                                 else if (!ToCreateDir)
                                                                 {
-                                                                    if (!File.Exists(text2 + ConstantPrefix + Filename))
+                                                                    if (!File.Exists(outdirpath + ConstantPrefix + Filename))
                                                                     {
-                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], outdirpath + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else
                                                                     {
@@ -411,11 +411,11 @@ namespace evlalix
                                                                 {
                                                                     if (INI.CFG.LoggLvl <= 1)
                                                                     {
-                                                                        Logg(movetype + filer[fileindex] + " to  " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + filer[fileindex] + " to  " + outdirpath + ConstantPrefix + Filename );
                                                                     }
                                                                     else if (INI.CFG.LoggLvl == 2)
                                                                     {
-                                                                        Logg(movetype + filer[fileindex] + " to " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + filer[fileindex] + " to " + outdirpath + ConstantPrefix + Filename );
                                                                     };
                                                                     INI.CFG.Counter++;
                                                                 };
@@ -424,13 +424,13 @@ namespace evlalix
                                                             {
                                                                 // Subfolder mirroring replaces the input root plus the
                                                                 // folder separator with the output root. For example,
-                                                                // C:\in\a\b.txt becomes text2 + "a\b.txt". The Path
+                                                                // C:\in\a\b.txt becomes outdirpath + "a\b.txt". The Path
                                                                 // value must match the file path's spelling exactly,
                                                                 // because Replace is case-sensitive.
-                                                                string itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
+                                                                string itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, outdirpath);
                                                                 if (ToCreateDir)
                                                                 {
-                                                                    itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
+                                                                    itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, outdirpath + DirName + @"\");
                                                                 };
                                                                 // The mirrored subfolder is created before copying,
                                                                 // because the copy does not create directories.
@@ -521,10 +521,10 @@ namespace evlalix
                                                         {
                                                             if (includesub == "1")
                                                             {
-                                                                string itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2);
+                                                                string itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, outdirpath);
                                                                 if (ToCreateDir)
                                                                 {
-                                                                    itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, text2 + DirName + @"\");
+                                                                    itr = filer[fileindex].Replace(ini.IniReadValue("indir"+(indir_index + 1).ToString(), "Path")+Path.DirectorySeparatorChar, outdirpath + DirName + @"\");
                                                                 };
                                                                 if (!Directory.Exists(Path.GetDirectoryName(itr)))
                                                                 {
@@ -606,15 +606,15 @@ namespace evlalix
                                                                     // stays 0, so the source is kept.
                                                                     try
                                                                     {
-                                                                        CopyFileEX(filer[fileindex], text2 + DirName + @"\" + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], outdirpath + DirName + @"\" + ConstantPrefix + Filename, true);
                                                                         INI.CFG.Counter++;
                                                                         if (INI.CFG.LoggLvl <= 1)
                                                                         {
-                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + text2 + DirName + @"\" );
+                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + outdirpath + DirName + @"\" );
                                                                         }
                                                                         else if (INI.CFG.LoggLvl == 2)
                                                                         {
-                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + text2 + DirName + @"\" );
+                                                                            Logg(movetype + " from " + filer[fileindex] + " to " + outdirpath + DirName + @"\" );
                                                                         };
                                                                         windows_ok = 1;
                                                                     }
@@ -635,21 +635,21 @@ namespace evlalix
                                                                 {
                                                                     if (Overwrite == "1")
                                                                     {
-                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
+                                                                        CopyFileEX(filer[fileindex], outdirpath + ConstantPrefix + Filename, true);
                                                                     }
                                                                     else if (Overwrite == "2")
                                                                     {
-                                                                        if (!File.Exists(text2 + ConstantPrefix + Filename))
+                                                                        if (!File.Exists(outdirpath + ConstantPrefix + Filename))
                                                                         {
-                                                                            CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, true);
+                                                                            CopyFileEX(filer[fileindex], outdirpath + ConstantPrefix + Filename, true);
                                                                         }
                                                                         else
                                                                         {
-                                                                            int count = Directory.GetFiles(Path.GetDirectoryName(text2 + ConstantPrefix + Filename), "*", SearchOption.AllDirectories).Length;
+                                                                            int count = Directory.GetFiles(Path.GetDirectoryName(outdirpath + ConstantPrefix + Filename), "*", SearchOption.AllDirectories).Length;
                                                                             int num = 0;
                                                                             for (int copyindex=0; copyindex<count; copyindex++)
                                                                             {
-                                                                                if (!File.Exists(Path.GetDirectoryName(text2 + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(text2 + ConstantPrefix + Filename) + "(" + copyindex.ToString() + ")"+Path.GetExtension(text2 + ConstantPrefix + Filename)))
+                                                                                if (!File.Exists(Path.GetDirectoryName(outdirpath + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(outdirpath + ConstantPrefix + Filename) + "(" + copyindex.ToString() + ")"+Path.GetExtension(outdirpath + ConstantPrefix + Filename)))
                                                                                 {
                                                                                     num = copyindex;
                                                                                     copyindex = count;
@@ -657,17 +657,17 @@ namespace evlalix
                                                                             };
                                                                             if (num == 0)
                                                                             {
-                                                                                if (!CommonClass.FileComp(text2 + ConstantPrefix + Filename, filer[fileindex]))
+                                                                                if (!CommonClass.FileComp(outdirpath + ConstantPrefix + Filename, filer[fileindex]))
                                                                                 {
-                                                                                    string nextFile = CommonClass.GetNextFilename(text2 + ConstantPrefix + Filename);
+                                                                                    string nextFile = CommonClass.GetNextFilename(outdirpath + ConstantPrefix + Filename);
                                                                                     CopyFileEX(filer[fileindex], nextFile, true);
                                                                                 };
                                                                             }
                                                                             else
                                                                             {
-                                                                                if (!CommonClass.FileComp(Path.GetDirectoryName(text2 + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(text2 + ConstantPrefix + Filename) + "(" + (num-1).ToString() + ")"+Path.GetExtension(text2 + ConstantPrefix + Filename), filer[fileindex]))
+                                                                                if (!CommonClass.FileComp(Path.GetDirectoryName(outdirpath + ConstantPrefix + Filename) + @"\" + Path.GetFileNameWithoutExtension(outdirpath + ConstantPrefix + Filename) + "(" + (num-1).ToString() + ")"+Path.GetExtension(outdirpath + ConstantPrefix + Filename), filer[fileindex]))
                                                                                 {
-                                                                                    string nextFile = CommonClass.GetNextFilename(text2 + ConstantPrefix + Filename);
+                                                                                    string nextFile = CommonClass.GetNextFilename(outdirpath + ConstantPrefix + Filename);
                                                                                     CopyFileEX(filer[fileindex], nextFile, true);
                                                                                 };
                                                                             };
@@ -675,23 +675,23 @@ namespace evlalix
                                                                     }
                                                                     else
                                                                     {
-                                                                        if (File.Exists(text2 + ConstantPrefix + Filename))
+                                                                        if (File.Exists(outdirpath + ConstantPrefix + Filename))
                                                                         {
                                                                             movetype = "Overwrite not allowed, skipping ";
                                                                         };
                                                                         // Overwrite is neither 1 nor 2 here. An existing
                                                                         // file makes CopyFileEX throw, so the catch logs the
                                                                         // failure and the source stays.
-                                                                        CopyFileEX(filer[fileindex], text2 + ConstantPrefix + Filename, false);
+                                                                        CopyFileEX(filer[fileindex], outdirpath + ConstantPrefix + Filename, false);
                                                                     };
                                                                     INI.CFG.Counter++;
                                                                     if (INI.CFG.LoggLvl <= 1)
                                                                     {
-                                                                        Logg(movetype + " from " + filer[fileindex] + " to " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + " from " + filer[fileindex] + " to " + outdirpath + ConstantPrefix + Filename );
                                                                     }
                                                                     else if (INI.CFG.LoggLvl == 2)
                                                                     {
-                                                                        Logg(movetype + " from " + filer[fileindex] + " to " + text2 + ConstantPrefix + Filename );
+                                                                        Logg(movetype + " from " + filer[fileindex] + " to " + outdirpath + ConstantPrefix + Filename );
                                                                     };
 
                                                                 };
@@ -731,7 +731,7 @@ namespace evlalix
                                                 }
                                                 else
                                                 {
-                                                    Logg(text2 + " doesnt exist, skipping.." );
+                                                    Logg(outdirpath + " doesnt exist, skipping.." );
                                                     keptfiles.Add(filer[fileindex]);
                                                 }
                                             }
@@ -739,11 +739,11 @@ namespace evlalix
                                             {
                                                 if (INI.CFG.LoggLvl <= 1)
                                                 {
-                                                    Logg("Overwrite not allowed to " + text2 + ", skipping file " + ConstantPrefix + Filename);
+                                                    Logg("Overwrite not allowed to " + outdirpath + ", skipping file " + ConstantPrefix + Filename);
                                                 }
                                                 else if (INI.CFG.LoggLvl == 2)
                                                 {
-                                                    Logg("Overwrite not allowed to " + text2 + ", skipping file " + ConstantPrefix + Filename);
+                                                    Logg("Overwrite not allowed to " + outdirpath + ", skipping file " + ConstantPrefix + Filename);
                                                 };
                                                 // A file skipped because overwriting is not allowed
                                                 // is still queued for deletion. After this pass it
@@ -804,10 +804,10 @@ namespace evlalix
             for (int i = 0; i < INI.CFG.AntalIn; i++)
             {
                 bool ok = false;
-                string text2 = "";
+                string indirpath = "";
                 try
                 {
-                    text2 = ini.IniReadValue("indir"+(i+1).ToString(), "Path");
+                    indirpath = ini.IniReadValue("indir"+(i+1).ToString(), "Path");
                 }
                 catch
                 {
@@ -831,11 +831,11 @@ namespace evlalix
                     {
                         // This first listing only sizes the file count passed to FoundFile. A
                         // failure here marks the folder as bad, so it is skipped for this scan.
-                        antFiler = Directory.GetFiles(text2, "*", SearchOption.AllDirectories).Length;
+                        antFiler = Directory.GetFiles(indirpath, "*", SearchOption.AllDirectories).Length;
                     }
                     else
                     {
-                        antFiler = Directory.GetFiles(text2).Length;
+                        antFiler = Directory.GetFiles(indirpath).Length;
                     };
                 }
                 catch
@@ -845,34 +845,34 @@ namespace evlalix
                 // The placeholder array is replaced by the wildcard listing below before use.
                 string[] filer = new string[antFiler+1000];
 
-                string text4 = ini.IniReadValue("indir"+(i+1).ToString(), "NrOfWildCards");
+                string wildcardcount = ini.IniReadValue("indir"+(i+1).ToString(), "NrOfWildCards");
                 int wcantal = 1;
                 // NrOfWildCards empty or 0 means a single pass with "*". When it is "0", every
                 // WildCardN value is ignored.
-                if (text4 == "" || (text4 == "0"))
+                if (wildcardcount == "" || (wildcardcount == "0"))
                 {
                     wcantal = 1;
                 }
                 else
                 {
-                    wcantal = Convert.ToInt32(text4);
+                    wcantal = Convert.ToInt32(wildcardcount);
                 };
                 for (int wcindex=0; wcindex<wcantal; wcindex++)
                 {
                     try
                     {
                         string wc = ini.IniReadValue("indir"+(i+1).ToString(), "WildCard" + (wcindex + 1).ToString());
-                        if (wc == "" || (text4 == "0"))
+                        if (wc == "" || (wildcardcount == "0"))
                         {
                             wc = "*";
                         };
                         if (usub == "1")
                         {
-                            filer = Directory.GetFiles(text2, wc, SearchOption.AllDirectories);
+                            filer = Directory.GetFiles(indirpath, wc, SearchOption.AllDirectories);
                         }
                         else
                         {
-                            filer = Directory.GetFiles(text2, wc);
+                            filer = Directory.GetFiles(indirpath, wc);
                         };
                     }
                     catch
@@ -968,7 +968,7 @@ namespace evlalix
                             // The folder is listed again just before processing, so files that
                             // arrived or vanished since the age check are taken into account.
                             string wc = ini.IniReadValue("indir"+(i+1).ToString(), "WildCard" + (wcindex + 1).ToString());
-                            if (wc == "" || (text4 == "0"))
+                            if (wc == "" || (wildcardcount == "0"))
                             {
                                 wc = "*";
                             };
@@ -976,11 +976,11 @@ namespace evlalix
                             {
                                 if (usub == "1")
                                 {
-                                    filer2 = Directory.GetFiles(text2, wc, SearchOption.AllDirectories);
+                                    filer2 = Directory.GetFiles(indirpath, wc, SearchOption.AllDirectories);
                                 }
                                 else
                                 {
-                                    filer2 = Directory.GetFiles(text2, wc);
+                                    filer2 = Directory.GetFiles(indirpath, wc);
                                 };
                                 if (sync == "1")
                                 {
@@ -990,12 +990,12 @@ namespace evlalix
                                     {
                                         // FoundFile loops over the new listing, not the count of
                                         // the earlier one.
-                                        FoundFile(ini, filer2.Length, text2, filer2, i+1, usub, sync);
+                                        FoundFile(ini, filer2.Length, indirpath, filer2, i+1, usub, sync);
                                     }
                                 }
                                 else
                                 {
-                                    FoundFile(ini, filer2.Length, text2, filer2, i+1, usub, sync);
+                                    FoundFile(ini, filer2.Length, indirpath, filer2, i+1, usub, sync);
                                 };
                             }
                             catch
