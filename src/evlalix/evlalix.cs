@@ -153,12 +153,12 @@ namespace evlalix
                                             if (moveOn)
                                             {
                                                 string timesarr = ini.IniReadValue("indir"+(indir_index + 1).ToString(), "WaitDays");
-                                                int secondstowait = 0;
-                                                int minutestowait = 0;
+                                                int daystowait = 0;
                                                 int hourstowait = 0;
-                                                // WaitDays is either a single number of seconds or
-                                                // "seconds,minutes,hours". For example, "30,5,1"
-                                                // waits 1 h 5 min 30 s. Fewer than three comma parts
+                                                int minutestowait = 0;
+                                                // WaitDays is either a single number of days or
+                                                // "days,hours,minutes". For example, "1,5,30"
+                                                // waits 1 d 5 h 30 min. Fewer than three comma parts
                                                 // throws IndexOutOfRange, which is not caught here.
                                                 if (timesarr.Contains(','))
                                                 {
@@ -166,41 +166,41 @@ namespace evlalix
                                                     string[] timearr = timesarr.Split(stringSeparators, StringSplitOptions.None);
                                                     if (CommonClass.IsNumber(timearr[0]))
                                                     {
-                                                        secondstowait = Convert.ToInt32(timearr[0]);
+                                                        daystowait = Convert.ToInt32(timearr[0]);
                                                     }
                                                     else if (timearr[0] == null)
                                                     {
-                                                        secondstowait = 0;
+                                                        daystowait = 0;
                                                     };
                                                     if (CommonClass.IsNumber(timearr[1]))
                                                     {
-                                                        minutestowait = Convert.ToInt32(timearr[1]);
+                                                        hourstowait = Convert.ToInt32(timearr[1]);
                                                     }
                                                     else if (timearr[1] == null)
                                                     {
-                                                        minutestowait = 0;
+                                                        hourstowait = 0;
                                                     };
                                                     if (CommonClass.IsNumber(timearr[2]))
                                                     {
-                                                        hourstowait = Convert.ToInt32(timearr[2]);
+                                                        minutestowait = Convert.ToInt32(timearr[2]);
                                                     }
                                                     else if (timearr[2] == null)
                                                     {
-                                                        hourstowait = 0;
+                                                        minutestowait = 0;
                                                     };
                                                 }
                                                 else if (timesarr != "")
                                                 {
-                                                    secondstowait = Convert.ToInt32(timesarr);
+                                                    daystowait = Convert.ToInt32(timesarr);
                                                 };
                                                 // A wait of zero in all three parts means no age
                                                 // check. Otherwise the file must be at least that
                                                 // old, measured by IsFileOld, before it is handled.
-                                                if ((secondstowait == 0) && (minutestowait == 0) && (hourstowait == 0))
+                                                if ((daystowait == 0) && (hourstowait == 0) && (minutestowait == 0))
                                                 {
                                                     moveOn = true;
                                                 }
-                                                else if (CommonClass.IsFileOld(filer[fileindex], secondstowait, minutestowait, hourstowait))
+                                                else if (CommonClass.IsFileOld(filer[fileindex], daystowait, hourstowait, minutestowait))
                                                 {
                                                     moveOn = true;
                                                 }
@@ -906,49 +906,49 @@ namespace evlalix
                         {
                             try
                             {
-                                int secondstowait;
-                                int minutestowait;
+                                int daystowait;
                                 int hourstowait;
-                                secondstowait = 0;
-                                minutestowait = 0;
+                                int minutestowait;
+                                daystowait = 0;
                                 hourstowait = 0;
+                                minutestowait = 0;
                                 if (timesarr.Contains(','))
                                 {
                                     string[] stringSeparators = new string[] { "," };
                                     string[] timearr = timesarr.Split(stringSeparators, StringSplitOptions.None);
                                     if (CommonClass.IsNumber(timearr[0]))
                                     {
-                                        secondstowait = Convert.ToInt32(timearr[0]);
+                                        daystowait = Convert.ToInt32(timearr[0]);
                                     }
                                     else if (timearr[0] == null)
                                     {
-                                        secondstowait = 0;
+                                        daystowait = 0;
                                     };
                                     if (CommonClass.IsNumber(timearr[1]))
                                     {
-                                        minutestowait = Convert.ToInt32(timearr[1]);
+                                        hourstowait = Convert.ToInt32(timearr[1]);
                                     }
                                     else if (timearr[1] == null)
                                     {
-                                        minutestowait = 0;
+                                        hourstowait = 0;
                                     };
                                     if (CommonClass.IsNumber(timearr[2]))
                                     {
-                                        hourstowait = Convert.ToInt32(timearr[2]);
+                                        minutestowait = Convert.ToInt32(timearr[2]);
                                     }
                                     else if (timearr[2] == null)
                                     {
-                                        hourstowait = 0;
+                                        minutestowait = 0;
                                     };
                                 }
                                 else
                                 {
-                                    secondstowait = Convert.ToInt32(timesarr);
+                                    daystowait = Convert.ToInt32(timesarr);
                                 };
 
                                 // IsDirOld decides on the whole listing at once. FoundFile then
                                 // rechecks each file's age.
-                                if (CommonClass.IsDirOld(filer, secondstowait, minutestowait, hourstowait))
+                                if (CommonClass.IsDirOld(filer, daystowait, hourstowait, minutestowait))
                                 {
                                     movefile = true;
                                 }
