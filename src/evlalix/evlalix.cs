@@ -214,15 +214,15 @@ namespace evlalix
                                         if (moveOn)
                                         {
                                             string movetype = "Moving ";
-                                            bool NyckelFinns = false;
+                                            bool TargetExists = false;
                                             string ConstantPrefix = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "ConstantPrefix");
                                             if (File.Exists(outdirpath + ConstantPrefix + Filename))
                                             {
-                                                NyckelFinns = true;
+                                                TargetExists = true;
                                             }
                                             else
                                             {
-                                                NyckelFinns = false;
+                                                TargetExists = false;
                                             }
                                             if (sync == "1")
                                             {
@@ -231,9 +231,9 @@ namespace evlalix
                                             copy = false;
                                             string Overwrite = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "Overwrite");
                                             // This condition is true for every combination of
-                                            // NyckelFinns, Overwrite and sync, so the else branch
+                                            // TargetExists, Overwrite and sync, so the else branch
                                             // below is never reached.
-                                            if (((NyckelFinns == true) && (Overwrite == "1")) || ((NyckelFinns == true) && (Overwrite != "1")) || ((NyckelFinns == false) || ((sync == "1") && (NyckelFinns == false)) || ((sync != "1") && (Overwrite != "1")) ))
+                                            if (((TargetExists == true) && (Overwrite == "1")) || ((TargetExists == true) && (Overwrite != "1")) || ((TargetExists == false) || ((sync == "1") && (TargetExists == false)) || ((sync != "1") && (Overwrite != "1")) ))
 
                                             {
                                                 if (Directory.Exists(outdirpath))
@@ -300,7 +300,7 @@ namespace evlalix
                                                         };
                                                         ToCreateDir = false;
                                                     };
-                                                    int windows_ok = 1;
+                                                    int removestatus = 1;
                                                     try
                                                     {
                                                         if (sync == "1")
@@ -580,11 +580,11 @@ namespace evlalix
                                                                 else
                                                                 {
                                                                     movetype = "Overwrite not allowed, skipping ";
-                                                                    windows_ok = 0;
+                                                                    removestatus = 0;
                                                                 };
                                                                 // A copy skipped for overwrite is logged, but not
                                                                 // counted, and its source stays.
-                                                                if (windows_ok == 1)
+                                                                if (removestatus == 1)
                                                                 {
                                                                     INI.CFG.Counter++;
                                                                 };
@@ -602,7 +602,7 @@ namespace evlalix
                                                                 if (ToCreateDir)
                                                                 {
                                                                     // A failure in the date-folder copy is logged here
-                                                                    // and does not reach the outer catch. windows_ok
+                                                                    // and does not reach the outer catch. removestatus
                                                                     // stays 0, so the source is kept.
                                                                     try
                                                                     {
@@ -616,7 +616,7 @@ namespace evlalix
                                                                         {
                                                                             Logg(movetype + " from " + filer[fileindex] + " to " + outdirpath + DirName + @"\" );
                                                                         };
-                                                                        windows_ok = 1;
+                                                                        removestatus = 1;
                                                                     }
                                                                     catch
                                                                     {
@@ -628,7 +628,7 @@ namespace evlalix
                                                                         {
                                                                             Logg("Failed to move " + movetype + Filename + " from " + dir);
                                                                         };
-                                                                        windows_ok = 0;
+                                                                        removestatus = 0;
                                                                     };
                                                                 };
                                                                 if (!ToCreateDir)
@@ -713,12 +713,12 @@ namespace evlalix
                                                             };
 
                                                         };
-                                                        windows_ok = 0;
+                                                        removestatus = 0;
                                                     };
                                                     // Only files whose copy block finished without a
                                                     // failure or a skip are queued for deletion. Otherwise
                                                     // the source stays in place for the next scan.
-                                                    if (windows_ok == 1)
+                                                    if (removestatus == 1)
                                                     {
                                                         movedfiles[movedfilescount] = filer[fileindex];
                                                         movedfilescount = movedfilescount + 1;
@@ -803,7 +803,7 @@ namespace evlalix
             // here are 0-based.
             for (int i = 0; i < INI.CFG.AntalIn; i++)
             {
-                bool ok = false;
+                bool failed = false;
                 string indirpath = "";
                 try
                 {
@@ -818,7 +818,7 @@ namespace evlalix
                         INI.CFG.Forever = false;
                         Environment.Exit(-1);
                     };
-                    ok = true;
+                    failed = true;
                 };
                 int antFiler = 0;
                 string usub = "";
@@ -840,7 +840,7 @@ namespace evlalix
                 }
                 catch
                 {
-                    ok = true;
+                    failed = true;
                 };
                 // The placeholder array is replaced by the wildcard listing below before use.
                 string[] filer = new string[antFiler+1000];
@@ -884,9 +884,9 @@ namespace evlalix
                             INI.CFG.Forever = false;
                             Environment.Exit(-1);
                         };
-                        ok = true;
+                        failed = true;
                     };
-                    if (!ok)
+                    if (!failed)
                     {
                         /* Är filen ålder inom gränsvärdet? */
                         int antalFiler = filer.Length;
@@ -900,7 +900,7 @@ namespace evlalix
                         string timesarr = ini.IniReadValue("indir"+(i+1).ToString(), "WaitDays");
                         if (timesarr == "")
                         {
-                            ok = false;
+                            failed = false;
                         }
                         else
                         {
@@ -1074,11 +1074,11 @@ namespace evlalix
                 INI.CFG.StartTime = starttid;
                 DateTime currenttid = default(DateTime);
                 INI.CFG.Forever = true;
-                INI.IniFile SightseeingINI = null;
+                INI.IniFile ini = null;
                 try
                 {
                     // A missing ini file ends the process with exit code -1.
-                    SightseeingINI = new INI.IniFile(System.Windows.Forms.Application.StartupPath + "\\evlalix.ini");
+                    ini = new INI.IniFile(System.Windows.Forms.Application.StartupPath + "\\evlalix.ini");
                 }
                 catch
                 {
@@ -1089,12 +1089,12 @@ namespace evlalix
 
                 // General settings are read before the loop and then again every cycle, so edits
                 // to evlalix.ini take effect on the next scan.
-                INI.ReadGeneral(SightseeingINI);
+                INI.ReadGeneral(ini);
                 while (INI.CFG.Forever)
                 {
-                    INI.ReadGeneral(SightseeingINI);
+                    INI.ReadGeneral(ini);
                     currenttid = DateTime.Now;
-                    Scan(SightseeingINI);
+                    Scan(ini);
                     // oktoquit is true only during the sleep between scans, and while Pause holds
                     // the worker there. Stop waits for this window before aborting the thread.
                     oktoquit = true;
