@@ -38,7 +38,6 @@ namespace evlalix
             int movedfilescount = 0;
             // Source paths that an output folder did not take; they are not deleted.
             List<string> keptfiles = new List<string>();
-            bool copy = true;
             int scansleeptime = 40;
             string thedir = dir;
             int theindir2 = theindir;
@@ -80,8 +79,7 @@ namespace evlalix
                         {
                             string KeyName = "IncommingDir"+(incomming_index + 1).ToString();
                             int antfiler = 0;
-                            string[] fileint = filer;
-                            foreach (string me in fileint)
+                            foreach (string me in filer)
                             {
                                 antfiler = antfiler + 1;
                             }
@@ -228,7 +226,6 @@ namespace evlalix
                                             {
                                                 movetype = "Copy ";
                                             };
-                                            copy = false;
                                             string Overwrite = ini.IniReadValue("outdir"+(outdir_index + 1).ToString(), "Overwrite");
                                             // This condition is true for every combination of
                                             // TargetExists, Overwrite and sync, so the else branch
@@ -1072,7 +1069,6 @@ namespace evlalix
                 DateTime starttid = default(DateTime);
                 starttid = DateTime.Now;
                 INI.CFG.StartTime = starttid;
-                DateTime currenttid = default(DateTime);
                 INI.CFG.Forever = true;
                 INI.IniFile ini = null;
                 try
@@ -1093,7 +1089,6 @@ namespace evlalix
                 while (INI.CFG.Forever)
                 {
                     INI.ReadGeneral(ini);
-                    currenttid = DateTime.Now;
                     Scan(ini);
                     // oktoquit is true only during the sleep between scans, and while Pause holds
                     // the worker there. Stop waits for this window before aborting the thread.
