@@ -62,17 +62,17 @@ namespace mireZo
             bool fylla;
             string filename;
             int antalextentions;
-            int tttt;
+            int extindex;
             string extention;
             string waitdays;
-            DateTime fileage;
-            TimeSpan timediff;
             DateTime scandate;
+            TimeSpan timediff;
+            DateTime filedate;
             int antaldygn;
             int antaldygn2;
 
             string prefix;
-            bool doitnow;
+            bool targetexists;
             string generatedir;
             bool generatedirbool;
             string generatedirstring;
@@ -84,7 +84,7 @@ namespace mireZo
             bool okordie2;
             int num;
             string act;
-            bool okordie4;
+            bool isblocked;
 
                for (inidirs = 0; inidirs < INI.CFG.AntalIn; inidirs++)
                {
@@ -171,9 +171,9 @@ namespace mireZo
                                                 // fylla is not reset between extensions. Once an
                                                 // extension matches, it stays true unless the
                                                 // WaitDays check below sets it back to false.
-                                                for (tttt = 0; tttt < antalextentions; tttt++)
+                                                for (extindex = 0; extindex < antalextentions; extindex++)
                                                 {
-                                                    extention = ini.IniReadValue("indir" + (inidirs + 1).ToString(), "Extension" + (tttt + 1).ToString());
+                                                    extention = ini.IniReadValue("indir" + (inidirs + 1).ToString(), "Extension" + (extindex + 1).ToString());
                                                     // The compare ignores case and adds the dot. "*"
                                                     // accepts every file. An empty Extension entry
                                                     // accepts only files without an extension, since
@@ -201,10 +201,10 @@ namespace mireZo
                                                         }
                                                         else
                                                         {
-                                                            fileage = default(System.DateTime);
-                                                            fileage = System.DateTime.Now;
-                                                            scandate = File.GetLastWriteTime(filer[pek]);
-                                                            timediff = fileage - scandate;
+                                                            scandate = default(System.DateTime);
+                                                            scandate = System.DateTime.Now;
+                                                            filedate = File.GetLastWriteTime(filer[pek]);
+                                                            timediff = scandate - filedate;
                                                             // Days counts only whole days. A file written 2 days
                                                             // and 23 hours ago counts as 2, so WaitDays=3 still
                                                             // holds it back.
@@ -235,19 +235,19 @@ namespace mireZo
                                                 {
                                                     act = "Moving ";
                                                     //hamta prefix 
-                                                    doitnow = false;
+                                                    targetexists = false;
                                                     prefix = ini.IniReadValue("outdir" + (outdirs + 1).ToString(), "ConstantPrefix");
-                                                    // doitnow records whether the prefixed target name
+                                                    // targetexists records whether the prefixed target name
                                                     // already exists in the flat outdir.
                                                     if (File.Exists(outdir + prefix + filename))
-                                                        doitnow = true;
+                                                        targetexists = true;
                                                     else
-                                                        doitnow = false;
+                                                        targetexists = false;
                                                     if (sync == "1")
                                                         act = "Copy ";
                                                     pass = false;
                                                     overwrite = ini.IniReadValue("outdir" + (outdirs + 1).ToString(), "Overwrite");
-                                                    if ((doitnow == true && overwrite == "1") || (doitnow == true && overwrite != "1") || (doitnow == false || sync == "1" || (sync != "1" && overwrite != "1")))
+                                                    if ((targetexists == true && overwrite == "1") || (targetexists == true && overwrite != "1") || (targetexists == false || sync == "1" || (sync != "1" && overwrite != "1")))
                                                     {
                                                         if (Directory.Exists(outdir))
                                                         {
@@ -560,16 +560,16 @@ namespace mireZo
                         // is true. Folders configured as an indir Path are never removed.
                         if (includesub == "1" && IsDirectoryEmpty(Path.GetDirectoryName(removearr[num])) == true)
                         {
-                            okordie4 = false;
+                            isblocked = false;
                             for (int inidirs2 = 0; inidirs2 < INI.CFG.AntalIn; inidirs2++)
                             {
                                 if (ini.IniReadValue("indir" + (inidirs2 + 1).ToString(), "Path") == Path.GetDirectoryName(removearr[num]))
                                 {
-                                    okordie4 = true;
+                                    isblocked = true;
                                 }
 
                             }
-                            if(okordie4 == false)
+                            if(isblocked == false)
                             {
                             Directory.Delete(Path.GetDirectoryName(removearr[num]), true);
                             Logg("Cleaning up " + Path.GetDirectoryName(removearr[num]) + " from Indir");
