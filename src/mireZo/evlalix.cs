@@ -48,7 +48,6 @@ namespace mireZo
             int removecounter = 0;
             // Sources that an outdir did not take; they are not deleted.
             List<string> keeparr = new List<string>();
-            bool pass = true;
             int suspendtime = 40;
             int inidirs;
             int outdirs;
@@ -245,7 +244,6 @@ namespace mireZo
                                                         targetexists = false;
                                                     if (sync == "1")
                                                         act = "Copy ";
-                                                    pass = false;
                                                     overwrite = ini.IniReadValue("outdir" + (outdirs + 1).ToString(), "Overwrite");
                                                     if ((targetexists == true && overwrite == "1") || (targetexists == true && overwrite != "1") || (targetexists == false || sync == "1" || (sync != "1" && overwrite != "1")))
                                                     {
@@ -828,7 +826,7 @@ namespace mireZo
                                         inputStream.Close();
                                     }
                                 }
-                                catch (System.Exception ex)
+                                catch (System.Exception)
                                 {
                                     doit = false;
                                     if (INI.CFG.LoggLvl >= 1)
@@ -841,7 +839,7 @@ namespace mireZo
                     }
                     if (doit == true)
                     {
-                        var subfileInfo = (string[])null;
+                        string[] subfileInfo = null;
                         try
                         {
                             if (include == "1")
@@ -1024,8 +1022,6 @@ namespace mireZo
                 MyDateTimeStart = default(System.DateTime);
                 MyDateTimeStart = System.DateTime.Now;
                 INI.CFG.StartTime = MyDateTimeStart;
-                DateTime MyDateTimeNow;
-                MyDateTimeNow = default(System.DateTime);
                 INI.CFG.Forever = true;
                 INI.IniFile ini = null;
                 try
@@ -1044,9 +1040,6 @@ namespace mireZo
                 while (INI.CFG.Forever == true)
                 {
                     INI.ReadGeneral(ini);
-                    TimeSpan myTimeDiff;
-                    MyDateTimeNow = System.DateTime.Now;
-                    myTimeDiff = MyDateTimeNow - MyDateTimeStart;
                     Scan(ini);
                     // The loop only sets this flag while it sleeps between passes, and while Pause
                     // holds it there. Stop waits for it, so the thread is aborted between scans and
@@ -1060,7 +1053,7 @@ namespace mireZo
                     oktoquit = false;
                 }
             }
-            catch (ThreadAbortException thrEx)
+            catch (ThreadAbortException)
             {
             }
         }
